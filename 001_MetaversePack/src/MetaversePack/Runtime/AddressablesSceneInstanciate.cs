@@ -1,0 +1,47 @@
+using System;
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.ResourceManagement.ResourceLocations;
+using UnityEngine.ResourceManagement.ResourceProviders;
+
+namespace MetaversePack.Runtime
+{
+    public class AddressablesSceneInstanciate : MonoBehaviour
+    {
+        GameObject sceneAsset;
+        GameObject sceneScriptAsset;
+
+        /// <summary>
+        /// The room name doubles as the Addressables key, so each room needs a scene asset and a "
+        /// ScriptAssets Runtime" asset under matching addresses.
+        /// </summary>
+        async void Start()
+        {
+            InGameMenu.OnLoadingPanelEnter?.Invoke();
+            var sceneOp = Addressables.InstantiateAsync(PhotonNetwork.CurrentRoom.Name, null, false, true);
+            while (!sceneOp.IsDone)
+                await System.Threading.Tasks.Task.Yield();
+            sceneAsset = sceneOp.Result;
+            // The script assets are instantiated only after the scene content, so they can find
+            // what it spawned.
+            sceneOp = Addressables.InstantiateAsync(PhotonNetwork.CurrentRoom.Name + " ScriptAssets Runtime", null, false, true);
+            while (!sceneOp.IsDone)
+                await System.Threading.Tasks.Task.Yield();
+            sceneScriptAsset = sceneOp.Result;
+            InGameMenu.OnLoadingPanelExit?.Invoke();
+        }
+
+        /// <summary>
+        /// Only the instances created in Start are released, and each only if it finished loading.
+        /// </summary>
+        void OnDestroy() 
+        {
+            if(sceneAsset)
+                Addressables.ReleaseInstance(sceneAsset);
+            if(sceneScriptAsset)
+                Addressables.ReleaseInstance(sceneScriptAsset);
+        }
+    }
+}
