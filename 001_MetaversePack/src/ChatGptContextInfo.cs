@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
-using static ChatGptNpc;
+using ChatGptNpc;
 
 
 /// <summary>

@@ -1,6 +1,7 @@
 #pragma warning disable 618
 using Photon.Pun;
 using NormelorUtility;
+using Debug = UnityEngine.Debug;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -34,7 +34,7 @@ public class LoginMenu_ZallaTra : LoginMenu
         {
             SwitchLoginScreen(LoginScreen_ZallaTra.Tutor);
             ConnectionStabilizer.tutorAccess = true;
-            SetErrorText("");
+            StartCoroutine(SetErrorText(""));
         }
         else
         {

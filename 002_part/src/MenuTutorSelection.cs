@@ -225,7 +225,7 @@ public class MenuTutorSelection : MonoBehaviour
         yield return new WaitForEndOfFrame();
         var studCard = tutorListParent.GetComponentsInChildren<MetaClassStudenteCard>();
         // Anything other than Muted counts as mic on.
-        var studentsWithMicOn = studCard.Where(card => card.micState != Player.MicrophoneStates.Muted).ToArray();
+        var studentsWithMicOn = studCard.Where(card => card.micState != Player.MicrophoneStates.Mute).ToArray();
 
         // With no cards both tests are true, so the empty case is split off below. With all 4 on,
         // all are acted on and the room is muted; with none on, all are acted on and the room is

@@ -4,7 +4,6 @@ using Photon.Realtime;
 using UnityEngine;
 using TMPro;
 using MetaversePack.Runtime;
-using Ping;
 using ExitGames.Client.Photon;
 
 public class MetaClassManager : MonoBehaviour

@@ -52,7 +52,7 @@ public class MetaClassStudenteCard : MonoBehaviour
         }
 
         // While desktop audio is streamed, students stay locked, so unlocking here is refused.
-        if (ScreenRecordControls.instance.StreamAudio && micState == Player.MicrophoneStates.Locked)
+        if (ScreenRecordControls.instance.StreamAudio && micState == Player.MicrophoneStates.Lock)
         {
             TooltipScreenSpaceUI.instance.ShowTooltip(
                 "Non è possibile riattivare lo studente perchè è attiva la registrazione dell'audio del desktop.\nDisattivare l'audio del desktop per riattivare automaticamente gli studenti.", 6);
@@ -61,22 +61,22 @@ public class MetaClassStudenteCard : MonoBehaviour
         
         // The first argument is true when the student is not locked yet, meaning the call locks
         // them; a locked student is brought back to muted, not unmuted.
-        NetworkCommunication.SendForceMuteUnmute(micState != Player.MicrophoneStates.Locked, studentePlayer.photonView);
-        LockUnlockPlayer(micState == Player.MicrophoneStates.Locked
-            ? Player.MicrophoneStates.Muted
-            : Player.MicrophoneStates.Locked);
+        NetworkCommunication.SendForceMuteUnmute(micState != Player.MicrophoneStates.Lock, studentePlayer.photonView);
+        LockUnlockPlayer(micState == Player.MicrophoneStates.Lock
+            ? Player.MicrophoneStates.Mute
+            : Player.MicrophoneStates.Lock);
 
         // Once any student is locked, the menu's global mute state is released.
-        if (micState == Player.MicrophoneStates.Locked) menuTutorSelection.UnlockMute();
+        if (micState == Player.MicrophoneStates.Lock) menuTutorSelection.UnlockMute();
     }
 
     private void LockUnlockPlayer(Player.MicrophoneStates state)
     {
         micStateImage.sprite = state switch
         {
-            Player.MicrophoneStates.Locked => micLockSprite,
-            Player.MicrophoneStates.Muted => micMuteSprite,
-            Player.MicrophoneStates.Unmuted => micUnmuteSprite,
+            Player.MicrophoneStates.Lock => micLockSprite,
+            Player.MicrophoneStates.Mute => micMuteSprite,
+            Player.MicrophoneStates.Unmute => micUnmuteSprite,
             _ => micStateImage.sprite
         };
     }
@@ -84,7 +84,7 @@ public class MetaClassStudenteCard : MonoBehaviour
     private void SetMicMuteUnmuteState(bool state)
     {
         // A locked student's icon must not change when their own mic toggles.
-        if (micState == Player.MicrophoneStates.Locked) return;
+        if (micState == Player.MicrophoneStates.Lock) return;
 
         micStateImage.sprite = state ? micUnmuteSprite : micMuteSprite;
     }

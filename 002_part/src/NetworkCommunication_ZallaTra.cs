@@ -3,10 +3,7 @@ using ExitGames.Client.Photon;
 using MetaversePack.Runtime;
 using Photon.Pun;
 using ReadyPlayerMe.Core;
-using Unity.WebRTC.Samples;
 using UnityEngine;
-using VolumetricVoice;
-using VHTToolKit;
 
 /// <summary>
 /// class extends original sdk Network communication

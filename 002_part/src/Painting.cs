@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using ElvoLix;
+using NormelorUtility;
 
 /// <summary>
 /// Whiteboard drawing: enters and leaves draw mode, builds strokes from mouse raycasts, smooths and

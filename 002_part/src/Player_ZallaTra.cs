@@ -3,8 +3,6 @@ using Photon.Realtime;
 using ReadyPlayerMe.Core;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using VHTToolKit;
-using VolumetricVoice;
 using Random = System.Random;
 
 public class Player_ZallaTra : MetaversePack.Runtime.Player

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Photon.Pun;
-using ElvoLix;
+using NormelorUtility;
 
 /// <summary>
 /// Script que se encarga de switchear el fondo del proyector con el que se interactua, sesh se asigna a un parent y los hijos son el boton con el mesh del proyector. Lo activa el boton en las respectivas

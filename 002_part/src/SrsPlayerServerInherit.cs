@@ -3,8 +3,6 @@ using System.Linq;
 using Photon.Pun;
 using NormelorUtility;
 using UnityEngine;
-using Utils;
-using VolumetricVoice;
 
 public class SrsPlayerServerInherit : SrsPlayer
 {

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Photon.Pun;
 using NormelorUtility;
+using Debug = UnityEngine.Debug;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System;
 using System.IO;
 using System.IO.Compression;
-using UnityEngine.Animations.Rigging;
 using UnityEngine.Networking;
 
 namespace MetaversePack.Runtime

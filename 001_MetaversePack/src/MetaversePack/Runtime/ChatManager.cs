@@ -1,4 +1,3 @@
-using InputSettings;
 using Photon.Chat;
 using Photon.Pun;
 using TMPro;

@@ -141,7 +141,8 @@ namespace MetaversePack.Runtime
             CloseAll,
             SediITS,
             MetaClass,
-            Settings
+            Settings,
+            None
         }
 
         /// <summary>

@@ -1,0 +1,118 @@
+// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    /// <summary>A callback without arguments.</summary>
+    public delegate void UnityAction();
+
+    /// <summary>A callback with one argument.</summary>
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    /// <summary>A callback with two arguments.</summary>
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    /// <summary>A callback with three arguments.</summary>
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    /// <summary>Listener list shared by the UnityEvent kinds; Invoke runs them in order.</summary>
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized]
+        internal List<Delegate> listeners = new List<Delegate>();
+
+        internal void Add(Delegate d) => (listeners ??= new List<Delegate>()).Add(d);
+
+        internal void Remove(Delegate d) => listeners?.Remove(d);
+
+        internal Delegate[] Snapshot() => listeners == null ? Array.Empty<Delegate>() : listeners.ToArray();
+
+        /// <summary>Removes every runtime listener.</summary>
+        public void RemoveAllListeners() => listeners?.Clear();
+
+        /// <summary>Persistent (inspector) listeners: none here.</summary>
+        public int GetPersistentEventCount() => 0;
+    }
+
+    /// <summary>An event without arguments.</summary>
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        /// <summary>Adds a listener.</summary>
+        public void AddListener(UnityAction call) => Add(call);
+
+        /// <summary>Removes a listener.</summary>
+        public void RemoveListener(UnityAction call) => Remove(call);
+
+        /// <summary>Calls every listener.</summary>
+        public void Invoke()
+        {
+            foreach (UnityAction a in Snapshot())
+            {
+                a();
+            }
+        }
+    }
+
+    /// <summary>An event with one argument.</summary>
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        /// <summary>Adds a listener.</summary>
+        public void AddListener(UnityAction<T0> call) => Add(call);
+
+        /// <summary>Removes a listener.</summary>
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+
+        /// <summary>Calls every listener.</summary>
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in Snapshot())
+            {
+                a(arg0);
+            }
+        }
+    }
+
+    /// <summary>An event with two arguments.</summary>
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        /// <summary>Adds a listener.</summary>
+        public void AddListener(UnityAction<T0, T1> call) => Add(call);
+
+        /// <summary>Removes a listener.</summary>
+        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
+
+        /// <summary>Calls every listener.</summary>
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (UnityAction<T0, T1> a in Snapshot())
+            {
+                a(arg0, arg1);
+            }
+        }
+    }
+
+    /// <summary>An event with three arguments.</summary>
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        /// <summary>Adds a listener.</summary>
+        public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
+
+        /// <summary>Removes a listener.</summary>
+        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
+
+        /// <summary>Calls every listener.</summary>
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+        {
+            foreach (UnityAction<T0, T1, T2> a in Snapshot())
+            {
+                a(arg0, arg1, arg2);
+            }
+        }
+    }
+}

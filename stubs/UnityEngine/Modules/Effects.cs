@@ -1,0 +1,90 @@
+// Stand-in for Unity's ParticleSystem (play state, host-queued collisions that drive
+// OnParticleCollision), ParticleCollisionEvent, ParticlePhysicsExtensions, and
+// UnityEngine.Video's VideoPlayer (state only; nothing is decoded).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>One particle collision.</summary>
+    public struct ParticleCollisionEvent
+    {
+        /// <summary>Point of contact.</summary>
+        public Vector3 intersection;
+        /// <summary>The component hit (a collider, else the hit object's transform).</summary>
+        public Component colliderComponent;
+    }
+
+    /// <summary>A particle system: play state and collision events.</summary>
+    public class ParticleSystem : Component
+    {
+        internal readonly Dictionary<GameObject, List<ParticleCollisionEvent>> collisions = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
+        bool playing = true;
+
+        /// <summary>Whether it emits.</summary>
+        public bool isPlaying => playing;
+        /// <summary>Starts emitting.</summary>
+        public void Play() => playing = true;
+        /// <summary>Stops emitting.</summary>
+        public void Stop() => playing = false;
+
+        /// <summary>Host API: particles hit 'other' at a point; sends OnParticleCollision(other) to this object's scripts.</summary>
+        public void Collide(GameObject other, Vector3 point)
+        {
+            var e = new ParticleCollisionEvent
+            {
+                intersection = point,
+                colliderComponent = (Component)other.GetComponent<Collider>() ?? other.transform,
+            };
+            collisions[other] = new List<ParticleCollisionEvent> { e };
+            gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+            collisions.Remove(other);
+        }
+    }
+
+    /// <summary>Particle collision queries.</summary>
+    public static class ParticlePhysicsExtensions
+    {
+        /// <summary>Copies the collision events with 'go' into the list; returns their count.</summary>
+        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
+        {
+            if (!ps.collisions.TryGetValue(go, out List<ParticleCollisionEvent> list))
+            {
+                return 0;
+            }
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (i < collisionEvents.Count)
+                {
+                    collisionEvents[i] = list[i];
+                }
+                else
+                {
+                    collisionEvents.Add(list[i]);
+                }
+            }
+            return list.Count;
+        }
+    }
+}
+
+namespace UnityEngine.Video
+{
+    /// <summary>Plays a video from a URL into a texture (state only).</summary>
+    public class VideoPlayer : Behaviour
+    {
+        bool playing;
+
+        /// <summary>Video URL.</summary>
+        public string url { get; set; }
+        /// <summary>Texture the video renders into.</summary>
+        public RenderTexture targetTexture { get; set; }
+        /// <summary>Whether the video is playing.</summary>
+        public bool isPlaying => playing && isActiveAndEnabled;
+        /// <summary>Starts playback.</summary>
+        public void Play() => playing = true;
+        /// <summary>Stops playback.</summary>
+        public void Stop() => playing = false;
+
+        void OnDisable() => playing = false;
+    }
+}
