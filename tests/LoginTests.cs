@@ -1,19 +1,82 @@
+using System.Linq;
 using Example;
+using Microsoft.Data.Sqlite;
+using MetaversePack.Runtime;
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
 {
     public class LoginTests : AppTest
     {
-        [Fact]
-        public void ContinueRejectsMissingEmailAndWatcherNickname()
-        {
-            Assert.True(Until(() => Text("ErrorPopup/ErrorText") == Host.Web.StartNotice));
-            Do("click Continue");
-            Assert.Equal("Inserisci una email valida prima di proseguire", Text("ErrorPopup/ErrorText"));
+        const string Error = "ErrorPopup/ErrorText";
 
-            Do("type Email mario.rossi@scuola.it", "type Nickname watcher", "click Continue");
-            Assert.Equal("Il nickname \"Watcher\" non è utilizzabile", Text("ErrorPopup/ErrorText"));
+        void WaitForNotice() => Assert.True(Until(() => Text(Error) == Host.Web.StartNotice));
+
+        [Fact]
+        public void ContinueRejectsInvalidEmailAndNickname()
+        {
+            WaitForNotice();
+            Do("click Continue");
+            Assert.Equal("Inserisci una email valida prima di proseguire", Text(Error));
+
+            Do("type Email mario@", "type Nickname Mario", "click Continue");
+            Assert.Equal("Inserisci una email valida prima di proseguire", Text(Error));
+
+            Do("type Email mario.rossi@scuola.it", "type Nickname ", "click Continue");
+            Assert.Equal("Inserisci un nickname valido prima di proseguire", Text(Error));
+
+            Do("type Nickname watcher", "click Continue");
+            Assert.Equal("Il nickname \"Watcher\" non è utilizzabile", Text(Error));
+        }
+
+        [Fact]
+        public void LoginDownloadsTheHubThenJoinsIt_SecondStartSkipsTheDownload()
+        {
+            WaitForNotice();
+            Do("type Email mario.rossi@scuola.it", "type Nickname Mario", "click Continue");
+            Assert.True(Until(() => ConsolePlayer.Find("BundleDownload").activeInHierarchy));
+            Assert.Contains("25.00 MB", Text("AvvisoDescription"));
+
+            Do("click StartDownload");
+            Assert.True(Until(() => GameObject.Find("MainPlayer") != null));
+            Assert.Equal("HubWorld", SceneManager.GetActiveScene().name);
+            Assert.Equal("Hub", PhotonNetwork.CurrentRoom.Name);
+            Assert.Equal("Mario", PhotonNetwork.NickName);
+            Assert.True(Until(() => Entries() == 1));
+
+            Restart();
+            Assert.Equal("mario.rossi@scuola.it", ConsolePlayer.Find("Email").GetComponent<TMPro.TMP_InputField>().text);
+            Assert.Equal("Mario", ConsolePlayer.Find("Nickname").GetComponent<TMPro.TMP_InputField>().text);
+            Do("click Continue");
+            Assert.True(Until(() => GameObject.Find("MainPlayer") != null));
+        }
+
+        long Entries()
+        {
+            using var db = new SqliteConnection($"Data Source={Host.Web.DatabasePath}");
+            db.Open();
+            using var cmd = db.CreateCommand();
+            cmd.CommandText = "SELECT COUNT(*) FROM entries";
+            return (long)cmd.ExecuteScalar();
+        }
+
+        [Fact]
+        public void ServerRefusalsShowTheirMessages()
+        {
+            // A build whose prefix the app server does not know gets no settings.
+            WaitForNotice();
+            Object.FindObjectOfType<ConnectionStabilizer>().Set("_databasePrefix", "xyz_");
+            Do("type Email mario.rossi@scuola.it", "type Nickname Mario", "click Continue");
+            Assert.True(Until(() => Text(Error) == "Non è possibile raggiungere il server, riprova più tardi"));
+
+            // An outdated version is told to update when the login screen comes back.
+            Application.version = "0.1";
+            Host.Web.MinVersion = "0.2";
+            SceneManager.LoadScene(0);
+            Assert.True(Until(() => Text(Error) == "Aggiorna l'applicazione all'ultima versione per accedere"));
         }
     }
 }

@@ -32,8 +32,41 @@ namespace UnityEngine.Events
         /// <summary>Removes every runtime listener.</summary>
         public void RemoveAllListeners() => listeners?.Clear();
 
-        /// <summary>Persistent (inspector) listeners: none here.</summary>
-        public int GetPersistentEventCount() => 0;
+        // Inspector-wired listeners: a target object and a method name, copied with the object.
+        [Serializable]
+        internal class PersistentCall
+        {
+            public Object target;
+            public string method;
+            public object[] args;
+        }
+
+        internal List<PersistentCall> persistent = new List<PersistentCall>();
+
+        /// <summary>Persistent (inspector) listeners.</summary>
+        public int GetPersistentEventCount() => persistent.Count;
+
+        /// <summary>
+        /// Host only: wires a method of target as the inspector does (with fixed arguments, or
+        /// the event's own when none are given); kept when the object is instantiated.
+        /// </summary>
+        public void AddPersistentListener(Object target, string method, params object[] args)
+        {
+            persistent.Add(new PersistentCall { target = target, method = method, args = args });
+        }
+
+        internal void InvokePersistent(params object[] eventArgs)
+        {
+            foreach (PersistentCall call in persistent.ToArray())
+            {
+                if (!call.target)
+                    continue;
+                object[] args = call.args != null && call.args.Length > 0 ? call.args : eventArgs;
+                System.Reflection.MethodInfo m = call.target.GetType().GetMethod(call.method, Array.ConvertAll(args, a => a.GetType()))
+                    ?? call.target.GetType().GetMethod(call.method, Type.EmptyTypes);
+                m.Invoke(call.target, m.GetParameters().Length == 0 ? null : args);
+            }
+        }
     }
 
     /// <summary>An event without arguments.</summary>
@@ -49,6 +82,7 @@ namespace UnityEngine.Events
         /// <summary>Calls every listener.</summary>
         public void Invoke()
         {
+            InvokePersistent();
             foreach (UnityAction a in Snapshot())
             {
                 a();
@@ -69,6 +103,7 @@ namespace UnityEngine.Events
         /// <summary>Calls every listener.</summary>
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (UnityAction<T0> a in Snapshot())
             {
                 a(arg0);

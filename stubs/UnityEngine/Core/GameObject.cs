@@ -201,7 +201,7 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
-            Collect(this, list, false, true);
+            Collect(this, list, true, false);
             return list.ToArray();
         }
 

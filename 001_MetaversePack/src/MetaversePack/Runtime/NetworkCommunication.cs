@@ -103,12 +103,12 @@ namespace MetaversePack.Runtime
         /// </summary>
         public static bool GetLocalClientMicSwitch()
         {
-            return PhotonNetwork.LocalPlayer.CustomProperties.TryGetValue(CUSTOM_PROPERTIES_KEYS[0], out var propertyValue) && (bool)propertyValue;
+            return PhotonNetwork.LocalPlayer.CustomProperties.TryGetValue(CUSTOM_PROPERTIES_KEYS[0], out var propertyValue) && propertyValue is true;
         }
 
         public static bool GetClientMicSwitch(Photon.Realtime.Player player)
         {
-            return player.CustomProperties.TryGetValue(CUSTOM_PROPERTIES_KEYS[0], out var propertyValue) && (bool)propertyValue;
+            return player.CustomProperties.TryGetValue(CUSTOM_PROPERTIES_KEYS[0], out var propertyValue) && propertyValue is true;
         }
 
         /// <summary>
