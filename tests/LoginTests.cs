@@ -13,12 +13,9 @@ namespace Tests
     {
         const string Error = "ErrorPopup/ErrorText";
 
-        void WaitForNotice() => Assert.True(Until(() => Text(Error) == Host.Web.StartNotice));
-
         [Fact]
         public void ContinueRejectsInvalidEmailAndNickname()
         {
-            WaitForNotice();
             Do("click Continue");
             Assert.Equal("Inserisci una email valida prima di proseguire", Text(Error));
 
@@ -35,7 +32,6 @@ namespace Tests
         [Fact]
         public void LoginDownloadsTheHubThenJoinsIt_SecondStartSkipsTheDownload()
         {
-            WaitForNotice();
             Do("type Email mario.rossi@scuola.it", "type Nickname Mario", "click Continue");
             Assert.True(Until(() => ConsolePlayer.Find("BundleDownload").activeInHierarchy));
             Assert.Contains("25.00 MB", Text("AvvisoDescription"));
@@ -64,10 +60,14 @@ namespace Tests
         }
 
         [Fact]
-        public void ServerRefusalsShowTheirMessages()
+        public void ServerMessagesShowOnTheLoginScreen()
         {
+            // A start notice set on the server shows when the login screen starts.
+            Host.Web.StartNotice = "Manutenzione alle 18";
+            SceneManager.LoadScene(0);
+            Assert.True(Until(() => Text(Error) == "Manutenzione alle 18"));
+
             // A build whose prefix the app server does not know gets no settings.
-            WaitForNotice();
             Object.FindObjectOfType<ConnectionStabilizer>().Set("_databasePrefix", "xyz_");
             Do("type Email mario.rossi@scuola.it", "type Nickname Mario", "click Continue");
             Assert.True(Until(() => Text(Error) == "Non è possibile raggiungere il server, riprova più tardi"));

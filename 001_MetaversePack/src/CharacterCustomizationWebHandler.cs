@@ -82,10 +82,6 @@ public class CharacterCustomizationWebHandler : MonoBehaviour
             inputAvatarCode.interactable = true;
             continueButton.interactable = true;
         }
-
-        //Set avatar buon
-        AvatarLoaderUtility.SetNewAvatarURL(input.text);
-
     }
 
 

@@ -48,10 +48,9 @@ namespace Example
         {
             GameObject confirmation = Engine.NewPrefab("DeleteConfirmation");
             Transform dialog = Obj("Dialog", confirmation.transform).transform;
-            var confirmDelete = Button("ConfirmDelete", dialog);
-            var cancelDelete = Button("CancelDelete", dialog);
-            dialog.gameObject.AddComponent<UIDeleteAvatarElement>()
-                .Set("deleteButton", confirmDelete).Set("cancelButton", cancelDelete);
+            var element = dialog.gameObject.AddComponent<UIDeleteAvatarElement>();
+            Button("ConfirmDelete", dialog).onClick.AddPersistentListener(element, nameof(element.Confirm));
+            Button("CancelDelete", dialog).onClick.AddPersistentListener(element, nameof(element.Cancel));
 
             GameObject actions = Engine.NewPrefab("AvatarActions");
             Transform panel = Obj("ActionPanel", actions.transform).transform;

@@ -3,7 +3,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UI;
 
 namespace ReadyPlayerMe.Samples.AvatarCreatorWizard
 {
@@ -24,9 +23,6 @@ namespace ReadyPlayerMe.Samples.AvatarCreatorWizard
     public class UIDeleteAvatarElement : MonoBehaviour
     {
         private string avatarId;
-        // For the host's prefab: the panel wires its own buttons, so instantiated copies work.
-        [SerializeField] private Button deleteButton;
-        [SerializeField] private Button cancelButton;
 
         /// <summary>Raised with the avatar id when the user cancels.</summary>
         public UnityEvent<string> onCancel = new UnityEvent<string>();
@@ -35,25 +31,19 @@ namespace ReadyPlayerMe.Samples.AvatarCreatorWizard
         /// <summary>Raised with the avatar id when deleting is impossible.</summary>
         public UnityEvent<string> onError = new UnityEvent<string>();
 
-        private void Awake()
-        {
-            deleteButton.onClick.AddListener(Confirm);
-            cancelButton.onClick.AddListener(Cancel);
-        }
-
         /// <summary>The avatar this panel deletes.</summary>
         public void SetAvatarId(string id)
         {
             avatarId = id;
         }
 
-        /// <summary>Delete button: confirms, or errors without an id.</summary>
+        /// <summary>Delete button (the host's scene wires it): confirms, or errors without an id.</summary>
         public void Confirm()
         {
             (string.IsNullOrEmpty(avatarId) ? onError : onConfirm).Invoke(avatarId);
         }
 
-        /// <summary>Cancel button.</summary>
+        /// <summary>Cancel button (the host's scene wires it).</summary>
         public void Cancel()
         {
             onCancel.Invoke(avatarId);

@@ -261,6 +261,11 @@ namespace WebService
         private Reply GetMessage(string version)
         {
             bool old = VersionLess(version, MinVersion);
+            // No notice and nothing to update: an empty answer, which the login leaves alone.
+            if (!old && string.IsNullOrEmpty(StartNotice))
+            {
+                return new Reply();
+            }
             return Json(new JObject
             {
                 ["Code"] = old ? "1" : "0",
