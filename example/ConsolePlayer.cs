@@ -161,16 +161,21 @@ namespace Example
             {
                 case "join":
                     PhotonHost.Spawn(nick, Scenes.PlayerPrefabName, SpawnPoint());
-                    ChatHost.Subscribe(nick, SceneManager.GetActiveScene().name);
+                    ChatHost.Publish(nick, SceneManager.GetActiveScene().name, $"{nick} joined the server");
                     break;
                 case "leave":
                     ChatHost.Unsubscribe(nick, SceneManager.GetActiveScene().name);
+                    Engine.Tick(); // their chat leave arrives before their room leave
                     PhotonHost.Leave(nick);
                     break;
                 case "rpc":
                     var (method, values) = Split(more);
                     object[] parsed = values.Length == 0 ? new object[0] : values.Split(' ').Select(Parse).ToArray();
-                    PhotonHost.Rpc(nick, method, parsed);
+                    string[] on = nick.Split('@');
+                    if (on.Length > 1)
+                        PhotonHost.RpcOn(on[0], Need<PhotonView>(on[1]), method, parsed);
+                    else
+                        PhotonHost.Rpc(nick, method, parsed);
                     break;
                 case "prop":
                     var (key, value) = Split(more);
@@ -215,7 +220,8 @@ namespace Example
             }
             if (PhotonNetwork.LocalPlayer != null)
                 output.WriteLine($"my props: {Props(PhotonNetwork.LocalPlayer.CustomProperties)}");
-            foreach (var go in All().Where(g => g.activeInHierarchy))
+            // Under a transparent CanvasGroup nothing can be seen.
+            foreach (var go in All().Where(g => g.activeInHierarchy && g.GetComponentsInParent<CanvasGroup>().All(c => c.alpha > 0)))
             {
                 string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
                 if (!string.IsNullOrEmpty(text))
@@ -238,8 +244,9 @@ namespace Example
             var go = t.gameObject;
             var parts = go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name);
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
+            string sprite = go.GetComponent<Image>()?.sprite?.name;
             output.WriteLine($"{indent}{go.name} [{(go.activeSelf ? "on" : "off")}] {string.Join(" ", parts)}"
-                + (text != null ? $" \"{text}\"" : "") + $" at {t.position}");
+                + (text != null ? $" \"{text}\"" : "") + (sprite != null ? $" sprite={sprite}" : "") + $" at {t.position}");
             foreach (Transform child in t)
                 ShowTree(child, indent + "  ");
         }

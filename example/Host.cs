@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -30,6 +31,8 @@ namespace Example
             Web?.Stop();
             Engine.Reset(persistentDataPath);
             RestoreStatics();
+            // The build's streaming assets (the bundled avatar, the ffmpeg the recorder starts).
+            Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Web = WebServer.Start(persistentDataPath);
             Environment.SetEnvironmentVariable("WEB_BASE_URL", Web.BaseUrl);
             Scenes.Register();
@@ -65,21 +68,23 @@ namespace Example
             {
                 initialStatics = new Dictionary<FieldInfo, object>();
                 foreach (var field in fields)
-                    initialStatics[field] = field.GetValue(null);
+                    initialStatics[field] = Copy(field.GetValue(null));
                 return;
             }
 
             foreach (var field in fields)
-            {
-                object value = initialStatics[field];
-                // Collections made by an initializer start empty again.
-                if (value is IList list && !(value is Array))
-                {
-                    var fresh = (IList)Activator.CreateInstance(value.GetType());
-                    value = fresh;
-                }
-                field.SetValue(null, value);
-            }
+                field.SetValue(null, Copy(initialStatics[field]));
+        }
+
+        // Collections made by an initializer start again with their initial items.
+        static object Copy(object value)
+        {
+            if (!(value is IList list) || value is Array)
+                return value;
+            var fresh = (IList)Activator.CreateInstance(value.GetType());
+            foreach (object item in list)
+                fresh.Add(item);
+            return fresh;
         }
     }
 }

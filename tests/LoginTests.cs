@@ -77,6 +77,7 @@ namespace Tests
             Host.Web.MinVersion = "0.2";
             SceneManager.LoadScene(0);
             Assert.True(Until(() => Text(Error) == "Aggiorna l'applicazione all'ultima versione per accedere"));
+            Application.version = "1.0.0";
         }
     }
 }

@@ -41,4 +41,7 @@ public class PlayerHeadCamRot : MonoBehaviourPun
             }
         }
     }
+
+    [PunRPC]
+    private void UpdateHeadRotation(Quaternion rotation) => punCameraRotation = rotation;
 }

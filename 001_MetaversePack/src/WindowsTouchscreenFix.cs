@@ -11,7 +11,7 @@ public class WindowsTouchscreenFix : MonoBehaviour
     /// </summary>
     private Process process;
 
-    private string keyboardPath;
+    private string keyboardPath = "osk.exe";
 
     /// <summary>Used to setup the keyboard</summary>
     private void OnInputFieldSelect(string text)

@@ -62,9 +62,8 @@ public class AssetBundleDownload : MonoBehaviour
         SetInfoText("Attesa download...");
         
         opHandle = Addressables.LoadAssetAsync<GameObject>(assetName);
-        // Completed fires before the polling loop sees IsDone, so for a failed load this handler's
-        // specific message is set first and the generic text at the Failed branch below then
-        // replaces it.
+        // Completed fires before the polling loop sees IsDone: a web error's message set here is
+        // kept, and the Failed branch below covers the other failures.
         opHandle.Completed += (AsyncOperationHandle<GameObject> handle) =>
         {
             string error = RemoteProviderExceptionWebRequestResultError(opHandle);
@@ -106,7 +105,7 @@ public class AssetBundleDownload : MonoBehaviour
             // the prefab is being created.
             InstantiateAsync(opHandle.Result, transform).completed += (AsyncOperation operation) => FadePanel(false);
         }
-        else if (opHandle.Status == AsyncOperationStatus.Failed)
+        else if (opHandle.Status == AsyncOperationStatus.Failed && string.IsNullOrEmpty(RemoteProviderExceptionWebRequestResultError(opHandle)))
         {
             SetInfoText("Si è verificato un errore di rete. Non è stato possibile scaricare l'asset.");
             buttonRetry.SetActive(true);

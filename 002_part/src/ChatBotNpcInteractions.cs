@@ -428,7 +428,7 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
 
         // A reply whose whole text is a response action key of the current context is removed from
         // the panel.
-        if (chatGptHandler.CurrentContextInfo.ResponseActionExists(chatLine.GetTextContent()))
+        if (chatGptHandler.CurrentContextInfo.ResponseActionExists(chatLine.GetTextContent().TrimEnd('\n')))
         {
             Destroy(chatLine.gameObject);
         }

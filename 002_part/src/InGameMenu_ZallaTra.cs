@@ -203,7 +203,7 @@ public class InGameMenu_ZallaTra : InGameMenu
         {
             if (metaClassroomInputTeacherCode.gameObject.activeSelf)
             {
-                teacherCode = metaClassroomInputTeacherCode.text;
+                teacherCode = metaClassroomInputTeacherCode.text.Trim();
             }
 
             if (string.IsNullOrEmpty(metaClassroomInputNameClass.text))

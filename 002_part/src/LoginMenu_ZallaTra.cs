@@ -30,7 +30,7 @@ public class LoginMenu_ZallaTra : LoginMenu
 
     public override void ConnectToMaster()
     {
-        if (nicknameInputField.text == TUTOR_CODE)
+        if (nicknameInputField.text == TUTOR_CODE && !ConnectionStabilizer.tutorAccess)
         {
             SwitchLoginScreen(LoginScreen_ZallaTra.Tutor);
             ConnectionStabilizer.tutorAccess = true;
@@ -55,9 +55,9 @@ public class LoginMenu_ZallaTra : LoginMenu
     public override void OnConnectedToMaster()
     {
         //Metodo che gestisce el stanze create da teacher
-
-        base.OnConnectedToMaster();
+        // Sent first: base may start joining at once, and the join leaves the master server.
         AssignOwnedRoomsToCustomProperties();
+        base.OnConnectedToMaster();
     }
 
     public override void OnDisconnected(DisconnectCause cause)

@@ -55,8 +55,8 @@ public class MenuTutorSelection : MonoBehaviour
             muteLockUnlockText.text = "Silenzia tutti gli studenti";
         }
 
-        // Only a known non-tutor loses the mute-all button; with no local player yet, it stays.
-        if (Player_ZallaTra.localPlayerInstance && !Player_ZallaTra.localPlayerInstance.isTutor)
+        // In a classroom the owner is the coach (Player_ZallaTra.Start sets isTutor later); the others lose the button.
+        if (!ownRoom)
         {
             Destroy(muteUnmuteAllButton.gameObject);
         }
@@ -224,8 +224,8 @@ public class MenuTutorSelection : MonoBehaviour
         // found.
         yield return new WaitForEndOfFrame();
         var studCard = tutorListParent.GetComponentsInChildren<MetaClassStudenteCard>();
-        // Anything other than Muted counts as mic on.
-        var studentsWithMicOn = studCard.Where(card => card.micState != Player.MicrophoneStates.Mute).ToArray();
+        // Anything other than Lock counts as mic on.
+        var studentsWithMicOn = studCard.Where(card => card.micState != Player.MicrophoneStates.Lock).ToArray();
 
         // With no cards both tests are true, so the empty case is split off below. With all 4 on,
         // all are acted on and the room is muted; with none on, all are acted on and the room is

@@ -31,6 +31,7 @@ public class TutorWarning : MonoBehaviour
             {
                 if (player.isTutor)
                 {
+                    tutorTransform = player.transform;
                     InteractionManager.interactionText.text = "In sede sono presenti dei coach. Apri il menu dei coach per visualizzarli.";
                     InteractionManager.ShowHintBar();
                     StartCoroutine(CloseWarning());
@@ -47,9 +48,7 @@ public class TutorWarning : MonoBehaviour
     }
     public void TeleportToTutor()
     {
-        // Calling an iterator method without StartCoroutine does not run its body, so this line
-        // does not hide the hint bar.
-        CloseWarning();
+        StartCoroutine(CloseWarning());
 
         Camera.main.GetComponentInParent<MetaversePack.Runtime.Player>().transform.position = tutorTransform.position;
     }

@@ -34,6 +34,8 @@ namespace Example
             // The avatar creator and its list of saved avatars.
             var creator = Obj<AvatarCreatorStateMachine>("AvatarCreator", canvas);
             Obj<AvatarCreatorPostAction>("AvatarCreatorPostAction").Set("avatarCreatorStateMachine", creator);
+            // The creator sample (not in the product) hands its preview avatar to the drag area.
+            Obj<AvatarCreatorRotationArea>("RotationArea", creator.transform).Set("speed", 10f).avatarTrans = Obj("AvatarPreview").transform;
             GameObject actions = AvatarActionsPrefab();
             Transform list = Obj("AvatarList", creator.transform).transform;
             Button cell = Button("Avatar_" + SavedAvatarId, list);

@@ -71,6 +71,7 @@ namespace Example
             Button("BackToMain", classWindow, menu.BackToMainMetaclassroom);
             Button("OpenCoachPanel", all, menu.TutorPanelOpen);
             Button("CloseCoachPanel", tutor.transform, menu.TutorPanelClose);
+            CoachPanel(tutor.transform);
 
             var loading = Obj<Image>("Loading", hud);
             Label("LoadingText", loading.transform, "Caricamento...");

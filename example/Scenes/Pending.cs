@@ -2,7 +2,5 @@ namespace Example
 {
     public static partial class Scenes
     {
-        static void MetaClassDefault() { }
-        static void VenueMuseo() { }
     }
 }

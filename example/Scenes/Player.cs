@@ -16,6 +16,7 @@ namespace Example
             Transform cameraOffset = Obj("CameraOffset", root.transform).transform;
             cameraOffset.localPosition = new Vector3(0, 1.6f, 0);
             GameObject avatar = Obj("Avatar", root.transform);
+            avatar.AddComponent<Animator>();
             Obj("FakeCamera", avatar.transform).transform.localPosition = new Vector3(0, 1.6f, 0);
 
             GameObject plate = Obj("Nameplate", root.transform);
@@ -34,9 +35,9 @@ namespace Example
             controller.height = 1.8f;
             controller.radius = 0.3f;
             controller.center = new Vector3(0, 0.9f, 0);
-            root.AddComponent<Animator>();
             root.AddComponent<Player_ZallaTra>().Set("templateAvatar", avatar).cameraOffsetTransform = cameraOffset;
             root.AddComponent<AvatarAnimatorManager>();
+            root.AddComponent<AIRoomsActor>();
             return root;
         }
     }

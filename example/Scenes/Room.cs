@@ -49,6 +49,7 @@ namespace Example
 
             Chat(hud);
             Menu(hud);
+            Hints(hud);
             return hud;
         }
 

@@ -28,12 +28,16 @@ namespace Example
             SceneManager.Register("HubWorld", HubWorld);
             SceneManager.Register("MetaClass_Default", MetaClassDefault);
             SceneManager.Register("Venue_Museo", VenueMuseo);
+            SceneManager.Register("MetaClass_Laboratorio", MetaClassDefault);
 
             Resources.Register(PlayerPrefabName, PlayerPrefab());
+            Resources.Register("Chat line", ChatLinePrefab());
+            RegisterHubContent();
 
             Addressables.RegisterKey("HubWorld", VenueDownloadSize);
             Addressables.RegisterKey("Venue_Museo", VenueDownloadSize);
             Addressables.RegisterKey("MetaClass_Default", VenueDownloadSize);
+            Addressables.RegisterKey("MetaClass_Laboratorio", VenueDownloadSize);
             // A phone on mobile data: the login asks before downloading and shows the size.
             Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
         }

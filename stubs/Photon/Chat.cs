@@ -151,7 +151,7 @@ namespace Photon.Chat
             return true;
         }
 
-        /// <summary>Sends message to the user target; we get a copy too. Channel name "sender:target".</summary>
+        /// <summary>Sends message to the user target (printed as `chat: private <target> <message>`); we get a copy too. Channel name "sender:target".</summary>
         public bool SendPrivateMessage(string target, object message)
         {
             if (state != ChatState.ConnectedToFrontEnd || string.IsNullOrEmpty(target))
@@ -159,6 +159,7 @@ namespace Photon.Chat
                 return false;
             }
             string channel = userId + ":" + target;
+            Console.Out.WriteLine($"chat: private {target} {message}");
             ChatServer.Deliver(target, l => l.OnPrivateMessage(userId, message, channel));
             if (target != userId)
             {

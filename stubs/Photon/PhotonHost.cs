@@ -56,6 +56,9 @@ namespace Photon.Pun
             view.Run(method, args ?? new object[0], p);
         }
 
+        /// <summary>An RPC the remote player sends on another view (as a coach's lock on our avatar): runs on our copy of it.</summary>
+        public static void RpcOn(string nick, PhotonView view, string method, params object[] args) => view.Run(method, args ?? new object[0], Find(nick));
+
         /// <summary>As Rpc, buffered: kept in the room and replayed when their avatar is spawned later.</summary>
         public static void RpcBuffered(string nick, string method, params object[] args)
         {
@@ -64,8 +67,8 @@ namespace Photon.Pun
             Avatar(p)?.Run(method, args ?? new object[0], p);
         }
 
-        /// <summary>The remote player sets their custom properties.</summary>
-        public static void SetProps(string nick, Hashtable props) => Find(nick).SetCustomProperties(props);
+        /// <summary>The remote player sets their custom properties (joining with them if not in the room yet).</summary>
+        public static void SetProps(string nick, Hashtable props) => (Current().players.Values.FirstOrDefault(p => !p.isLocal && p.NickName == nick) ?? Join(nick)).SetCustomProperties(props);
 
         /// <summary>A remote player sets the current room's custom properties.</summary>
         public static void SetRoomProps(Hashtable props) => Current().SetCustomProperties(props);

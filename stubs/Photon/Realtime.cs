@@ -163,6 +163,8 @@ namespace Photon.Realtime
         public int PlayerCount => players.Count;
         /// <summary>The room's custom properties.</summary>
         public Hashtable CustomProperties { get; } = new Hashtable();
+        /// <summary>Others may join (set by the host's part to close a room).</summary>
+        public bool IsOpen { get => options.IsOpen; set => options.IsOpen = value; }
 
         /// <summary>Merges props into the room's properties (null removes a key).</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet)

@@ -1,5 +1,5 @@
 // Stand-in for Simple Scroll-Snap (DanielLochner.Assets.SimpleScrollSnap): the panels are the
-// children of Content; the current panel is an index.
+// children of Content, laid side by side; Content scrolls so the current panel sits at the view.
 using UnityEngine;
 
 namespace DanielLochner.Assets.SimpleScrollSnap
@@ -20,6 +20,8 @@ namespace DanielLochner.Assets.SimpleScrollSnap
 
         private Transform ContentTransform => content != null ? content : transform;
 
+        private float Width => transform is RectTransform view ? view.rect.width : 1;
+
         /// <summary>Shows the next panel (stays on the last one).</summary>
         public void GoToNextPanel()
         {
@@ -30,12 +32,13 @@ namespace DanielLochner.Assets.SimpleScrollSnap
         public void GoToPanel(int index)
         {
             CurrentPanel = Mathf.Clamp(index, 0, Mathf.Max(0, NumberOfPanels - 1));
+            ContentTransform.localPosition = new Vector3(-CurrentPanel * Width, 0, 0);
         }
 
         /// <summary>Adds a copy of panel as the last panel.</summary>
         public void AddToBack(GameObject panel)
         {
-            Instantiate(panel, ContentTransform, false);
+            Instantiate(panel, ContentTransform, false).transform.localPosition = new Vector3((NumberOfPanels - 1) * Width, 0, 0);
         }
 
         /// <summary>Removes the last panel at once.</summary>

@@ -28,6 +28,12 @@ namespace TMPro
         /// <summary>Raised on Enter.</summary>
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
 
+        /// <summary>Raised with the text when the field gets focus (host: the example wires inspector calls to it).</summary>
+        public SubmitEvent onSelect { get; set; } = new SubmitEvent();
+
+        /// <summary>Raised with the text when the field loses focus (host: as onSelect).</summary>
+        public SubmitEvent onDeselect { get; set; } = new SubmitEvent();
+
         /// <summary>The text (never null); a change raises onValueChanged.</summary>
         public string text
         {
@@ -55,7 +61,11 @@ namespace TMPro
                 return;
             }
             Select();
-            isFocused = true;
+            if (!isFocused)
+            {
+                isFocused = true;
+                onSelect.Invoke(content);
+            }
         }
 
         /// <summary>Takes the focus away; ending an edit raises onEndEdit.</summary>
@@ -67,6 +77,7 @@ namespace TMPro
             }
             isFocused = false;
             onEndEdit.Invoke(content);
+            onDeselect.Invoke(content);
         }
     }
 }

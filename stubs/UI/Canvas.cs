@@ -3,6 +3,7 @@
 namespace UnityEngine
 {
     /// <summary>Root of a UI hierarchy.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
     }

@@ -47,8 +47,7 @@ namespace ChatGptNpc
         private FrostweepGames.Plugins.GoogleCloud.TextToSpeech.Voice currentVoice;
         
         /// <summary>
-        /// Null until a reply arrives; StopAnswer sets it to an empty list, so the reset branch in
-        /// GetChatGptResult only runs before the first StopAnswer.
+        /// Null until a reply arrives, when GetChatGptResult starts the queue; StopAnswer empties it.
         /// </summary>
         protected List<string> speechQueue;
         
@@ -380,7 +379,7 @@ namespace ChatGptNpc
         public void StopAnswer()
         {
             chatGptHandler.StopAnswer();
-            speechQueue = new List<string>();
+            speechQueue?.Clear();
             speechAudioSource.Stop();
             
             firstAudioPlayed = false;

@@ -221,12 +221,12 @@ namespace ChatGptNpc
                     int i = 0;
                     bool chunkCompleted = false;
                     ChatGptResponse chunkCompleteResponse = null;
-                    while (!chunkCompleted)
+                    while (!chunkCompleted && request.error == null)
                     {
                         // Rereads the whole growing response each frame; i marks how many events
                         // were already handled.
-                        string[] data = request.downloadHandler.text.Split("data:", StringSplitOptions.RemoveEmptyEntries).DefaultIfEmpty().ToArray();
-                        while (i < data.Length)
+                        string[] data = request.downloadHandler.text.Split("data:", StringSplitOptions.RemoveEmptyEntries);
+                        while (i < data.Length && request.error == null)
                         {
                             if (string.IsNullOrEmpty(data[i]))
                             {
@@ -256,15 +256,19 @@ namespace ChatGptNpc
                         }
                         yield return null;
                     }
-                    // The closing newline flushes the last phrase into the speech queue.
-                    onResponseSuccess?.Invoke("\n");
+                    // The closing newline flushes the last phrase into the speech queue; a failed
+                    // request ends in the error branch below instead.
+                    if (chunkCompleted)
+                    {
+                        onResponseSuccess?.Invoke("\n");
 
-                    currentPackage?.AddMessage(new PayloadMessage(PayloadMessage.RoleType.assistant, botReply), CurrentContextInfo.maxPayloadMessageHistory);
-                    onResponseEnd?.Invoke();
-                    
-                    //Invoke response action if necessary.
-                    var action = CurrentContextInfo.ResponseActions.FirstOrDefault(responseAction => responseAction.keyword == botReply);
-                    action?.eventAction?.Invoke();
+                        currentPackage?.AddMessage(new PayloadMessage(PayloadMessage.RoleType.assistant, botReply), CurrentContextInfo.maxPayloadMessageHistory);
+                        onResponseEnd?.Invoke();
+
+                        //Invoke response action if necessary.
+                        var action = CurrentContextInfo.ResponseActions.FirstOrDefault(responseAction => responseAction.keyword == botReply);
+                        action?.eventAction?.Invoke();
+                    }
                 }
                 else
                 {
@@ -278,9 +282,10 @@ namespace ChatGptNpc
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     onResponseError?.Invoke(request.downloadHandler.text);
+                    onResponseEnd?.Invoke();
                     Debug.LogError(request.downloadHandler.text);
                 }
-                else if (!currentPackage.stream)
+                else if (currentPackage?.stream == false)
                 {
                     var response = JsonConvert.DeserializeObject<ChatGptResponse>(request.downloadHandler.text);
                     
@@ -288,10 +293,10 @@ namespace ChatGptNpc
                     if (response.choices.Length > 0)
                     {
                         currentPackage?.AddMessage(new PayloadMessage(PayloadMessage.RoleType.assistant, response.choices[0].message.content), CurrentContextInfo.maxPayloadMessageHistory);
-                        // Unlike streaming, the full reply is wrapped in speak tags before it
-                        // reaches listeners.
-                        var fullText = Regex.Replace($"<speak>{response.choices[0].message.content}</speak>", "its", "<say-as interpret-as=\"verbatim\">its</say-as>", RegexOptions.IgnoreCase);
-                        onResponseSuccess?.Invoke(fullText);
+                        // As in the stream: the plain reply, then the newline that flushes it to speech.
+                        onResponseSuccess?.Invoke(response.choices[0].message.content);
+                        onResponseSuccess?.Invoke("\n");
+                        onResponseEnd?.Invoke();
                         
                         //Invoke response action if necessary.
                         var action = CurrentContextInfo.ResponseActions.FirstOrDefault(responseAction => responseAction.keyword == response.choices[0].message.content);
@@ -351,6 +356,7 @@ namespace ChatGptNpc
             this.model = model;
             this.messages = messages;
             this.stream = config.stream;
+            this.temperature = config.temperature;
             this.max_tokens = config.maxTokens;
             this.presence_penalty = config.presencePenalty;
             this.frequency_penalty = config.frequencyPenalty;

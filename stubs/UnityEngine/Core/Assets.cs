@@ -211,11 +211,36 @@ namespace UnityEngine
                 p.PropertyName = member.Name;
                 p.Readable = true;
                 p.Writable = true;
-                if (typeof(Object).IsAssignableFrom(p.PropertyType))
+                if (typeof(ScriptableObject).IsAssignableFrom(p.PropertyType))
+                {
+                    // An asset kept inside the asset (a sub-asset) is read from an inline object.
+                    p.Converter = new SubAsset();
+                    p.ShouldSerialize = _ => false;
+                }
+                else if (typeof(Object).IsAssignableFrom(p.PropertyType))
                 {
                     p.Ignored = true;
                 }
                 return p;
+            }
+
+            sealed class SubAsset : JsonConverter
+            {
+                public override bool CanConvert(Type objectType) => true;
+
+                public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+                {
+                    if (reader.TokenType != JsonToken.StartObject)
+                    {
+                        reader.Skip();
+                        return existingValue;
+                    }
+                    var so = ScriptableObject.CreateInstance(objectType);
+                    serializer.Populate(reader, so);
+                    return so;
+                }
+
+                public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
             }
 
             protected override JsonObjectContract CreateObjectContract(Type objectType)

@@ -93,7 +93,6 @@ namespace UnityEngine
                 context.Pump();
                 ResumeCoroutines(1);
                 Phase("LateUpdate");
-                ResumeCoroutines(3);
                 var due = destroys.FindAll(d => d.time <= Time.time + 1e-4f);
                 destroys.RemoveAll(d => d.time <= Time.time + 1e-4f);
                 foreach (var d in due)
@@ -103,6 +102,8 @@ namespace UnityEngine
                         DestroyNow(d.obj);
                     }
                 }
+                // As in Unity, objects destroyed this frame are gone before rendering, so before WaitForEndOfFrame.
+                ResumeCoroutines(3);
                 SceneManager.EndOfFrame();
                 coroutines.RemoveAll(c => c.done);
             }

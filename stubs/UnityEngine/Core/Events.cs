@@ -62,8 +62,10 @@ namespace UnityEngine.Events
                 if (!call.target)
                     continue;
                 object[] args = call.args != null && call.args.Length > 0 ? call.args : eventArgs;
-                System.Reflection.MethodInfo m = call.target.GetType().GetMethod(call.method, Array.ConvertAll(args, a => a.GetType()))
-                    ?? call.target.GetType().GetMethod(call.method, Type.EmptyTypes);
+                // As in Unity, a persistent call may name a non-public method.
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+                System.Reflection.MethodInfo m = call.target.GetType().GetMethod(call.method, flags, null, Array.ConvertAll(args, a => a.GetType()), null)
+                    ?? call.target.GetType().GetMethod(call.method, flags, null, Type.EmptyTypes, null);
                 m.Invoke(call.target, m.GetParameters().Length == 0 ? null : args);
             }
         }

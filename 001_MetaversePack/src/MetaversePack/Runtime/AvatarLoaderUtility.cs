@@ -52,7 +52,7 @@ namespace MetaversePack.Runtime
             const string LOD_MESH_SUFFIX = "_LOD";
             List<SkinnedMeshRenderer> meshRenderersList = new List<SkinnedMeshRenderer>();
 
-            bool loading = true;
+            bool loading = false;
 
             // Each failure starts a fresh call with the raised count. A "Not Found" message or the
             // tenth failure switches to the default avatar; other errors retry the same URL.
@@ -182,6 +182,11 @@ namespace MetaversePack.Runtime
                     if (lodLevel < lodConfigsLocal.Length)
                         loader.SilentLoadAvatar(new Uri(Path.Combine(Application.streamingAssetsPath, $"avatar_name.glb")).AbsoluteUri, null, lodConfigsLocal[lodLevel++]);
                 }
+            }
+            // The last LOD must finish loading before the group is built.
+            while (loading)
+            {
+                await Task.Yield();
             }
 
             AddLodGroup(lodConfigsRemote, mainAvatar, meshRenderersList);

@@ -38,6 +38,7 @@ namespace MetaversePack.Runtime
             };
             // The scene name is the channel, so only players in the same scene share a chat.
             chatRoomName = SceneManager.GetActiveScene().name;
+            userID = PhotonNetwork.LocalPlayer.UserId;
             animator = GetComponent<Animator>();
             player = Camera.main.transform.gameObject.GetComponentInParent<Player>();
         }
@@ -185,12 +186,12 @@ namespace MetaversePack.Runtime
             animator.SetTrigger("ChatClose");
         }
         /// <summary>
-        /// Updated only while the chat is closed; zero or less shows blank.
+        /// Back to zero while the chat is open; zero or less shows blank.
         /// </summary>
         private void ChangeUnreadMessageCounter()
         {
             if (isOpen)
-                return;
+                unreadMessageCounter = 0;
 
             if (unreadMessageCounter <= 0)
                 unreadMessagesCounterText.text = "";

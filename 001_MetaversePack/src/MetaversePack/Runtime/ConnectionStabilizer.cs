@@ -332,6 +332,12 @@ namespace MetaversePack.Runtime {
                 case DisconnectCause.CustomAuthenticationFailed:
                     break;
                 case DisconnectCause.DisconnectByClientLogic:
+                    // In scene 0 no scene load follows to show what DisconnectFromServer left (a
+                    // failed join), so it is shown here.
+                    if (errorText != "" && SceneManager.GetActiveScene().buildIndex == 0) {
+                        SetError(errorText);
+                        errorText = "";
+                    }
                     break;
                 default:
                     SetError($"Errore indefinito. ({cause})");

@@ -52,10 +52,9 @@ namespace MetaversePack.Runtime
         /// </summary>
         public static float CheckDelay = 0.5f;
         /// <summary>
-        /// Cleared in OnDestroy to end the resolution polling loop. It is static and never set back
-        /// to true here.
+        /// Cleared in OnDestroy to end this menu's resolution polling loop.
         /// </summary>
-        static bool isAlive = true;
+        bool isAlive = true;
 
         // Menu Animators
         [Header("Animators")]

@@ -109,15 +109,7 @@ namespace MetaversePack.Runtime
 
             if (scrollPanel.NumberOfPanels != 0)
             {
-
-                // The second pass removes whatever the first pass left, since NumberOfPanels
-                // shrinks while the first loop runs.
-                for (int i = 0; i < scrollPanel.NumberOfPanels; i++)
-                {
-                    scrollPanel.RemoveFromBack();
-                }
-
-                for (int i = 0; i < scrollPanel.NumberOfPanels; i++)
+                for (int i = scrollPanel.NumberOfPanels; i > 0; i--)
                 {
                     scrollPanel.RemoveFromBack();
                 }

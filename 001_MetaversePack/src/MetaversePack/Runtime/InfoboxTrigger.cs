@@ -64,6 +64,7 @@ namespace MetaversePack.Runtime
             // Unsubscribing stops a second interact press from reopening while the panel is open;
             // CloseInfobox subscribes again.
             InteractionManager.ActivateInteraction -= OpenInfobox;
+            InteractionManager.CloseActiveInteraction += CloseInfobox;
             InteractionManager.interactionActive = true;
         }
 
@@ -74,6 +75,7 @@ namespace MetaversePack.Runtime
 
             buttonInteractionPanel.SetActive(true);
             InteractionManager.ActivateInteraction += OpenInfobox;
+            InteractionManager.CloseActiveInteraction -= CloseInfobox;
             InteractionManager.interactionActive = false;
 
             // Controls come back last, after the panel and interaction state are restored.

@@ -119,10 +119,9 @@ namespace MetaversePack.Runtime
         {
             inputActions = new GameInputActions();
 
-            NetworkCommunication.SetPhotonView(photonView);
-
             if (photonView.IsMine)
             {
+                NetworkCommunication.SetPhotonView(photonView);
                 localPlayerInstance = this;
             }
         }
@@ -132,6 +131,7 @@ namespace MetaversePack.Runtime
             voiceManagerRecorder = GameObject.FindObjectOfType<Recorder>();
 
             forceMicMuteState = NetworkCommunication.GetLocalClientMicLockSwitch(photonView.Owner.UserId);
+            playerAnimator = GetComponentInChildren<Animator>();
 
             if (photonView.IsMine)
             {
@@ -139,7 +139,6 @@ namespace MetaversePack.Runtime
 
                 chatManager = GameObject.FindObjectOfType<ChatManager>();
                 playerController = GetComponent<CharacterController>();
-                playerAnimator = GetComponent<Animator>();
 
                 yaw = transform.rotation.eulerAngles.y;
                 pitch = cameraTransform.rotation.eulerAngles.x;

@@ -52,8 +52,8 @@ namespace MetaversePack.Runtime
             //eliminazione UI del proprio player
             try
             {
-                Destroy(player.gameObject.GetComponentInChildren<PlayerUIManager>().gameObject);
                 ConnectionStabilizer.player = playerObj.GetComponent<Player>();
+                Destroy(player.gameObject.GetComponentInChildren<PlayerUIManager>().gameObject);
             }
             catch { };
 

@@ -45,7 +45,7 @@ namespace MetaversePack.Runtime
             nomeSedeText.text = infoSede.nomeSede;
 
             //disabilito bottone se è la sede attuale
-            GetComponentInChildren<Button>().interactable = PhotonNetwork.CurrentRoom.Name != infoSede.bundleName;
+            GetComponentInChildren<Button>().interactable = PhotonNetwork.CurrentRoom.Name != infoSede.nomeSede;
         }
 
 

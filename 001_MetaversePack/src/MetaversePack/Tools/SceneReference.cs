@@ -11,6 +11,6 @@ namespace MetaversePack.Tools
         /// <summary>
         /// Asset path of the scene, e.g. "Assets/Scenes/MetaClass_Default.unity".
         /// </summary>
-        public string ScenePath { get; set; }
+        public string ScenePath;
     }
 }
