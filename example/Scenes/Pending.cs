@@ -1,6 +1,0 @@
-namespace Example
-{
-    public static partial class Scenes
-    {
-    }
-}
