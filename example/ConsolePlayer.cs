@@ -197,6 +197,7 @@ namespace Example
 
         static object Parse(string value)
         {
+            if (value.Contains(';')) return value.Split(';'); // a string[]
             if (bool.TryParse(value, out bool b)) return b;
             if (int.TryParse(value, out int i)) return i;
             if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) return f;

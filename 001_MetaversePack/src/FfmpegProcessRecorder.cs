@@ -75,9 +75,11 @@ public class FfmpegProcessRecorder : MonoBehaviour
     public System.Action OnErrorExitProcess;
 
     private string ffmpegAppSubname;
+    private System.Threading.SynchronizationContext mainThread;
     
     private void Awake()
     {
+        mainThread = System.Threading.SynchronizationContext.Current;
         desktopManager = gameObject.AddComponent<FMDesktopManager>();
         // Needs a FfmpegStreamerSettings asset named ffmepgStreamerSettings inside a Resources
         // folder.
@@ -101,15 +103,16 @@ public class FfmpegProcessRecorder : MonoBehaviour
     }
 
     /// <summary>
-    /// Only an exit while streamStarted is still true triggers a restart. EndStream clears that
-    /// flag.
+    /// Only an exit of the current process while streamStarted is still true triggers a restart.
+    /// EndStream clears that flag. Exited is raised on a worker thread, so it is handled on the
+    /// main thread.
     /// </summary>
-    private void OnProcessExited(object sender, EventArgs e)
+    private void OnProcessExited(object sender, EventArgs e) => mainThread.Post(_ =>
     {
-        if (streamStarted)
+        if (streamStarted && sender == process)
             RestartStream();
         Debug.LogMessage("Exited", Debug.LogType.Verbose);
-    }
+    }, null);
 
 
     private async void RestartStream()

@@ -25,7 +25,7 @@ public class ConnectionStabilizer_ZallaTra : ConnectionStabilizer
     {
         if (webRpcResponse.Name.ToLower() == "getbrushesfromsede" && webRpcResponse.Parameters["sede"].ToString() == activeSceneName)
         {
-            if (webRpcResponse.Parameters["data"] != null)
+            if (webRpcResponse.Parameters.TryGetValue("data", out object data) && data != null)
             {
                 string wholeResponse = "{\"history\":" + webRpcResponse.Parameters["data"]?.ToString() + "}";
                 FindObjectOfType<Painting>().LoadLocalHistory(wholeResponse);

@@ -52,7 +52,7 @@ public class MetaClassStudenteCard : MonoBehaviour
         }
 
         // While desktop audio is streamed, students stay locked, so unlocking here is refused.
-        if (ScreenRecordControls.instance.StreamAudio && micState == Player.MicrophoneStates.Lock)
+        if (ScreenRecordControls.instance.StreamAudio && ScreenRecordControls.instance.recording && micState == Player.MicrophoneStates.Lock)
         {
             TooltipScreenSpaceUI.instance.ShowTooltip(
                 "Non è possibile riattivare lo studente perchè è attiva la registrazione dell'audio del desktop.\nDisattivare l'audio del desktop per riattivare automaticamente gli studenti.", 6);

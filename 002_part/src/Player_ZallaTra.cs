@@ -20,7 +20,7 @@ public class Player_ZallaTra : MetaversePack.Runtime.Player
         base.Awake();
 
         _whiteboard = FindObjectOfType<Painting>();
-        if (_whiteboard)
+        if (_whiteboard && photonView.IsMine)
         {
             _whiteboard.player = this;
         }

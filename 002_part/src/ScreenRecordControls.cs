@@ -115,8 +115,9 @@ public class ScreenRecordControls : MonoBehaviour
         // the room's audio choice.
         SwitchStreamAudio(NetworkCommunication_ZallaTra.GetRoomMetaclassStreamingAudioActive());
 
-        // A client joining a room that is already streaming restarts the stream locally.
-        if (NetworkCommunication_ZallaTra.GetRoomMetaclassStreamingActive() && !recording)
+        // The coach joining their own room that is already streaming restarts the stream locally.
+        if (NetworkCommunication_ZallaTra.GetRoomMetaclassStreamingActive() && !recording
+            && ConnectionStabilizer_ZallaTra.GetOwnRoomsList().Contains(PhotonNetwork.CurrentRoom.Name))
         {
             SwitchRec(true);
         }

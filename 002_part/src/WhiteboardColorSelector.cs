@@ -33,7 +33,8 @@ public class WhiteboardColorSelector : MonoBehaviour
             img.color = c.brushColor;
             bttn.GetComponent<Button>().onClick.AddListener(ColorSelect);
             
-            if (c.defaultColor)
+            // The first colour is the brush until one marked default comes.
+            if (c.defaultColor || c == whiteboardColors[0])
             {
                 Gradient gradientBr = new()
                 {

@@ -48,6 +48,7 @@ namespace Example
                 .Set("goToFullScreenIcon", Sprite("FullScreenOn")).Set("reduceFullScreenIcon", Sprite("FullScreenOff"))
                 .Set("scenarioMenuCG", scenarios).Set("scenarioContentTransform", Obj("List", scenarios.transform).transform)
                 .Set("scenarioCardPrefab", ScenarioCardPrefab()).Set("screenRecOptionCG", windowGroup);
+            StreamingControls(record, w);
 
             // In a classroom the coach panel lists the students, and the coach mutes them one by one or all.
             var coach = hud.GetComponentInChildren<MenuTutorSelection>();
@@ -56,6 +57,7 @@ namespace Example
                 .Set("muteLockUnlockImage", muteAll.gameObject.AddComponent<Image>())
                 .Set("muteLockUnlockText", Label("MuteAllText", muteAll.transform))
                 .Set("muteLockSprite", Sprite("MuteLock")).Set("muteUnlockSprite", Sprite("MuteUnlock"));
+            ClassroomBoard(hud);
         }
 
         /// <summary>The coach panel of a room's menu: coach cards, the empty-list text and the coach hint.</summary>
