@@ -30,6 +30,10 @@ namespace Tests
             Assert.False(ConsolePlayer.Find("VR Rig").activeSelf);
             Assert.Single(Object.FindObjectsOfType<EventSystem>(), e => e.isActiveAndEnabled);
 
+            // The extinguisher's particles hitting the campfire put it out.
+            ConsolePlayer.Find("Extinguisher").GetComponent<ParticleSystem>().Collide(ConsolePlayer.Find("Campfire"));
+            Assert.True(Object.FindObjectOfType<ExtinguishableFire>().isExtinguished);
+
             Do("key escape", "key mouse/position 1800,500", "key gamepad/leftStick 1,-1", "wait 1");
             Assert.Equal(new Vector2(Screen.width, 0), Mouse.current.position.ReadValue());
             Do("key gamepad/leftStick -1,1", "wait 3");

@@ -116,8 +116,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public object Result => op.Result;
         /// <summary>The failure, or null.</summary>
         public Exception OperationException => op.Exception;
-        /// <summary>0..1 progress.</summary>
-        public float PercentComplete => op.Progress;
 
         /// <summary>Bytes downloaded so far.</summary>
         public DownloadStatus GetDownloadStatus() => op.GetDownloadStatus();
@@ -154,9 +152,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
             remove => op.RemoveCallback(value);
         }
-
-        /// <summary>Bytes downloaded so far.</summary>
-        public DownloadStatus GetDownloadStatus() => op.GetDownloadStatus();
 
         /// <summary>The untyped view of the same operation.</summary>
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.op);

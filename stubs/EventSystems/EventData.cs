@@ -4,19 +4,11 @@ namespace UnityEngine.EventSystems
     /// <summary>Data of a UI event.</summary>
     public class BaseEventData
     {
-        /// <summary>Creates event data for an event system (the host builds it to call the handlers).</summary>
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
     }
 
     /// <summary>Data of a pointer event.</summary>
     public class PointerEventData : BaseEventData
     {
-        /// <summary>Creates pointer event data for an event system.</summary>
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-        }
     }
 
     /// <summary>Marker of every event handler interface.</summary>

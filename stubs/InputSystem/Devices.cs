@@ -153,9 +153,6 @@ namespace UnityEngine.InputSystem
             + "leftShoulder rightShoulder leftTrigger rightTrigger", "leftStick rightStick dpad")
         {
         }
-
-        /// <summary>The gamepad (always present).</summary>
-        public static Gamepad current => InputState.gamepad;
     }
 
     /// <summary>Host-only API (the example's console and the tests play the devices with it).</summary>
@@ -183,12 +180,6 @@ namespace UnityEngine.InputSystem
 
         /// <summary>True while the button is held (for the legacy Input.GetKey).</summary>
         public static bool IsHeld(string control) => Check(control, false).down;
-
-        /// <summary>Puts finger <paramref name="index"/> down at a screen position, or moves it there (EnhancedTouch events).</summary>
-        public static void Finger(int index, Vector2 position) => Touch.Set(index, position, true);
-
-        /// <summary>Lifts finger <paramref name="index"/>.</summary>
-        public static void FingerUp(int index) => Touch.Set(index, default, false);
 
         private static InputControl Check(string control, bool vector)
         {

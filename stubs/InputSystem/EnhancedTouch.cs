@@ -1,6 +1,5 @@
-// Stand-in for Unity's Input System EnhancedTouch: finger down/move/up events, raised while enabled.
+// Stand-in for Unity's Input System EnhancedTouch: the finger down/move/up events (nothing raises them here).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem.EnhancedTouch
 {
@@ -19,13 +18,6 @@ namespace UnityEngine.InputSystem.EnhancedTouch
     /// <summary>One touch: where the finger is; the finger events.</summary>
     public struct Touch
     {
-        private static readonly Dictionary<int, Finger> fingers = new Dictionary<int, Finger>();
-
-        internal Touch(Vector2 screenPosition)
-        {
-            this.screenPosition = screenPosition;
-        }
-
         /// <summary>Screen position in pixels.</summary>
         public Vector2 screenPosition { get; }
 
@@ -36,38 +28,8 @@ namespace UnityEngine.InputSystem.EnhancedTouch
         /// <summary>A finger moved.</summary>
         public static event Action<Finger> onFingerMove;
 
-        // Host: finger down/move at a position, or up.
-        internal static void Set(int index, Vector2 position, bool down)
-        {
-            if (!fingers.TryGetValue(index, out var f))
-            {
-                fingers[index] = f = new Finger();
-            }
-            var handlers = down ? (f.down ? onFingerMove : onFingerDown) : (f.down ? onFingerUp : null);
-            if (down)
-            {
-                f.currentTouch = new Touch(position);
-            }
-            f.down = down;
-            if (EnhancedTouchSupport.count > 0 && handlers != null)
-            {
-                foreach (Action<Finger> h in handlers.GetInvocationList())
-                {
-                    try
-                    {
-                        h(f);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
-                }
-            }
-        }
-
         internal static void Reset()
         {
-            fingers.Clear();
             onFingerDown = onFingerUp = onFingerMove = null;
             EnhancedTouchSupport.count = 0;
         }
@@ -76,8 +38,6 @@ namespace UnityEngine.InputSystem.EnhancedTouch
     /// <summary>A finger (the same object for every touch of that finger).</summary>
     public class Finger
     {
-        internal bool down;
-
         /// <summary>The finger's last touch.</summary>
         public Touch currentTouch { get; internal set; }
 

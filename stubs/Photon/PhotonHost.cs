@@ -59,19 +59,8 @@ namespace Photon.Pun
         /// <summary>An RPC the remote player sends on another view (as a coach's lock on our avatar): runs on our copy of it.</summary>
         public static void RpcOn(string nick, PhotonView view, string method, params object[] args) => view.Run(method, args ?? new object[0], Find(nick));
 
-        /// <summary>As Rpc, buffered: kept in the room and replayed when their avatar is spawned later.</summary>
-        public static void RpcBuffered(string nick, string method, params object[] args)
-        {
-            var p = Find(nick);
-            Current().buffered.Add(new BufferedRpc { actor = p.actor, method = method, args = args ?? new object[0] });
-            Avatar(p)?.Run(method, args ?? new object[0], p);
-        }
-
         /// <summary>The remote player sets their custom properties (joining with them if not in the room yet).</summary>
         public static void SetProps(string nick, Hashtable props) => (Current().players.Values.FirstOrDefault(p => !p.isLocal && p.NickName == nick) ?? Join(nick)).SetCustomProperties(props);
-
-        /// <summary>A remote player sets the current room's custom properties.</summary>
-        public static void SetRoomProps(Hashtable props) => Current().SetCustomProperties(props);
 
         /// <summary>The remote player leaves: their objects go, OnPlayerLeftRoom, the master switches if it was them.</summary>
         public static void Leave(string nick)
@@ -103,19 +92,6 @@ namespace Photon.Pun
             r.master = Add(r, nick, null).actor;
             return r;
         }
-
-        /// <summary>The remote master client loads a level: we follow when AutomaticallySyncScene is on.</summary>
-        public static void LoadLevel(string level)
-        {
-            Current().level = level;
-            if (PhotonNetwork.AutomaticallySyncScene && !PhotonNetwork.IsMasterClient)
-            {
-                PhotonNetwork.Schedule(() => SceneManager.LoadScene(level));
-            }
-        }
-
-        /// <summary>The cloud's room of that name, or null.</summary>
-        public static Room GetRoom(string name) => PhotonNetwork.Find(name);
 
         private static Room Current() => PhotonNetwork.CurrentRoom ?? throw new InvalidOperationException("The local client is in no room.");
 

@@ -318,9 +318,6 @@ namespace UnityEngine
         /// <summary>Whether the key exists.</summary>
         public static bool HasKey(string key) => Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
 
-        /// <summary>Removes the key.</summary>
-        public static void DeleteKey(string key) => DeleteKey(key, true);
-
         static void DeleteKey(string key, bool save)
         {
             Data.ints.Remove(key);
@@ -330,13 +327,6 @@ namespace UnityEngine
             {
                 Save();
             }
-        }
-
-        /// <summary>Removes every key.</summary>
-        public static void DeleteAll()
-        {
-            store = new Store();
-            Save();
         }
     }
 }

@@ -61,9 +61,6 @@ namespace UnityEngine
 
         /// <summary>Default spacing.</summary>
         public SpaceAttribute() => height = 8f;
-
-        /// <summary>Spacing of the height.</summary>
-        public SpaceAttribute(float height) => this.height = height;
     }
 
     /// <summary>Multi-line text field in the inspector (no effect here).</summary>
@@ -105,17 +102,12 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        /// <summary>Required types.</summary>
-        public Type m_Type0, m_Type1, m_Type2;
+        /// <summary>Required type.</summary>
+        public Type m_Type0;
 
         /// <summary>Requires one type.</summary>
         public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
 
-        /// <summary>Requires two types.</summary>
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
-
-        /// <summary>Requires three types.</summary>
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) => m_Type2 = requiredComponent3;
     }
 
     /// <summary>Orders the script's messages among others (lower first).</summary>

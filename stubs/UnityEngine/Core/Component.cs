@@ -16,13 +16,6 @@ namespace UnityEngine
         /// <summary>The GameObject's Transform.</summary>
         public Transform transform => go.transform;
 
-        /// <summary>The GameObject's tag.</summary>
-        public string tag
-        {
-            get => go.tag;
-            set => go.tag = value;
-        }
-
         internal override string GetName() => go.name;
 
         internal override void SetName(string value) => go.name = value;
@@ -34,12 +27,6 @@ namespace UnityEngine
 
         /// <summary>First component of type T on the GameObject.</summary>
         public T GetComponent<T>() => go.GetComponent<T>();
-
-        /// <summary>First component of the given type on the GameObject.</summary>
-        public Component GetComponent(System.Type type) => go.GetComponent(type);
-
-        /// <summary>Gets the component if there is one.</summary>
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
 
         /// <summary>Gets the component of the type if there is one.</summary>
         public bool TryGetComponent(System.Type type, out Component component) => go.TryGetComponent(type, out component);
@@ -55,9 +42,6 @@ namespace UnityEngine
 
         /// <summary>First T on the GameObject or its parents.</summary>
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-
-        /// <summary>All T on the GameObject and its parents.</summary>
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
 
         /// <summary>Calls the named method on every script of the GameObject.</summary>
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
@@ -120,13 +104,5 @@ namespace UnityEngine
         /// <summary>Stops the coroutine started with this enumerator.</summary>
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine, null);
 
-        /// <summary>Stops the coroutine.</summary>
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, null, routine);
-
-        /// <summary>Stops every coroutine of this script.</summary>
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-
-        /// <summary>Logs a message (Debug.Log).</summary>
-        public static void print(object message) => Debug.Log(message);
     }
 }

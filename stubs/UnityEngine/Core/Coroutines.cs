@@ -60,60 +60,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Waits the given unscaled seconds (the engine's unscaled clock).</summary>
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float until = -1f;
-
-        /// <summary>The seconds to wait.</summary>
-        public float waitTime { get; set; }
-
-        /// <summary>Waits this many unscaled seconds.</summary>
-        public WaitForSecondsRealtime(float time) => waitTime = time;
-
-        /// <summary>True until the time has passed.</summary>
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (until < 0f)
-                {
-                    until = Time.realtimeSinceStartup + waitTime;
-                }
-                if (Time.realtimeSinceStartup < until)
-                {
-                    return true;
-                }
-                until = -1f;
-                return false;
-            }
-        }
-    }
-
-    /// <summary>Waits until the predicate is true.</summary>
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        /// <summary>Waits until predicate() is true.</summary>
-        public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
-
-        /// <summary>True while the predicate is false.</summary>
-        public override bool keepWaiting => !predicate();
-    }
-
-    /// <summary>Waits while the predicate is true.</summary>
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        /// <summary>Waits while predicate() is true.</summary>
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-
-        /// <summary>True while the predicate is true.</summary>
-        public override bool keepWaiting => predicate();
-    }
-
     /// <summary>An operation that completes later (scene loads, web requests).</summary>
     public class AsyncOperation : YieldInstruction
     {
@@ -122,14 +68,8 @@ namespace UnityEngine
         /// <summary>Whether the operation has finished.</summary>
         public bool isDone { get; private set; }
 
-        /// <summary>Progress 0..1 (a scene load waiting for activation stops at 0.9).</summary>
+        /// <summary>Progress 0..1.</summary>
         public float progress { get; internal set; }
-
-        /// <summary>Whether a loaded scene may be activated.</summary>
-        public bool allowSceneActivation { get; set; } = true;
-
-        /// <summary>Priority (kept only).</summary>
-        public int priority { get; set; }
 
         /// <summary>Raised when done; a handler added after completion runs at once.</summary>
         public event Action<AsyncOperation> completed

@@ -13,9 +13,6 @@ namespace UnityEngine.Events
     /// <summary>A callback with two arguments.</summary>
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>A callback with three arguments.</summary>
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
     /// <summary>Listener list shared by the UnityEvent kinds; Invoke runs them in order.</summary>
     [Serializable]
     public abstract class UnityEventBase
@@ -42,9 +39,6 @@ namespace UnityEngine.Events
         }
 
         internal List<PersistentCall> persistent = new List<PersistentCall>();
-
-        /// <summary>Persistent (inspector) listeners.</summary>
-        public int GetPersistentEventCount() => persistent.Count;
 
         /// <summary>
         /// Host only: wires a method of target as the inspector does (with fixed arguments, or
@@ -113,43 +107,4 @@ namespace UnityEngine.Events
         }
     }
 
-    /// <summary>An event with two arguments.</summary>
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        /// <summary>Adds a listener.</summary>
-        public void AddListener(UnityAction<T0, T1> call) => Add(call);
-
-        /// <summary>Removes a listener.</summary>
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-
-        /// <summary>Calls every listener.</summary>
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (UnityAction<T0, T1> a in Snapshot())
-            {
-                a(arg0, arg1);
-            }
-        }
-    }
-
-    /// <summary>An event with three arguments.</summary>
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        /// <summary>Adds a listener.</summary>
-        public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
-
-        /// <summary>Removes a listener.</summary>
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
-
-        /// <summary>Calls every listener.</summary>
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            foreach (UnityAction<T0, T1, T2> a in Snapshot())
-            {
-                a(arg0, arg1, arg2);
-            }
-        }
-    }
 }

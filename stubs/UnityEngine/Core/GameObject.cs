@@ -26,18 +26,6 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>A new active GameObject with the given components.</summary>
-        public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0 ? typeof(RectTransform) : typeof(Transform))
-        {
-            foreach (var t in components)
-            {
-                if (t != typeof(Transform) && t != typeof(RectTransform))
-                {
-                    AddComponent(t);
-                }
-            }
-        }
-
         internal GameObject(string name, Type transformType)
         {
             objName = name;
@@ -73,9 +61,6 @@ namespace UnityEngine
 
         /// <summary>The layer (0..31).</summary>
         public int layer { get; set; }
-
-        /// <summary>The scene the object is in.</summary>
-        public Scene scene => new Scene(transform.root.go.sceneData);
 
         /// <summary>Whether the tag matches.</summary>
         public bool CompareTag(string tag) => this.tag == tag;
@@ -143,12 +128,10 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                var t = req.m_Type0;
+                if (t != null && !t.IsAbstract && GetComponent(t) == null)
                 {
-                    if (t != null && !t.IsAbstract && GetComponent(t) == null)
-                    {
-                        AddComponent(t);
-                    }
+                    AddComponent(t);
                 }
             }
             var c = (Component)Activator.CreateInstance(type, true);
@@ -181,13 +164,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        /// <summary>Gets the component if there is one.</summary>
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         /// <summary>Gets the component of the type if there is one.</summary>
@@ -312,28 +288,5 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>An active object with the tag.</summary>
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        /// <summary>An active object with the tag.</summary>
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            var all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        /// <summary>All active objects with the tag.</summary>
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in Engine.objects)
-            {
-                if (!go.destroyed && go.InScene && go.activeInHierarchy && go.tag == tag)
-                {
-                    list.Add(go);
-                }
-            }
-            return list.ToArray();
-        }
     }
 }

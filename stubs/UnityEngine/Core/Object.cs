@@ -72,9 +72,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Clones the object (a GameObject with its whole hierarchy).</summary>
-        public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, false, null, null);
-
         /// <summary>Clones under a parent, keeping the local placement.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent, false, null, null);
 
@@ -83,9 +80,6 @@ namespace UnityEngine
 
         /// <summary>Clones at a world position and rotation.</summary>
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Cloner.Clone(original, null, true, position, rotation);
-
-        /// <summary>Clones at a world position and rotation under a parent.</summary>
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Cloner.Clone(original, parent, true, position, rotation);
 
         /// <summary>Clones under a parent; the returned operation is already complete.</summary>
         public static AsyncInstantiateOperation<T> InstantiateAsync<T>(T original, Transform parent) where T : Object
@@ -132,9 +126,6 @@ namespace UnityEngine
 
         /// <summary>First active object of type T.</summary>
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
-
-        /// <summary>Any active object of type T.</summary>
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
     }
 
     /// <summary>Whether FindObjectsByType includes inactive objects.</summary>

@@ -5,21 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    /// <summary>Kinds of log message.</summary>
-    public enum LogType
-    {
-        /// <summary>An error.</summary>
-        Error,
-        /// <summary>A failed assertion.</summary>
-        Assert,
-        /// <summary>A warning.</summary>
-        Warning,
-        /// <summary>A plain message.</summary>
-        Log,
-        /// <summary>An exception.</summary>
-        Exception
-    }
-
     /// <summary>Logging to the console: "log: ", "warning: ", "error: " lines.</summary>
     public static class Debug
     {
@@ -37,23 +22,14 @@ namespace UnityEngine
         /// <summary>Logs a message.</summary>
         public static void Log(object message) => Write("log: ", message);
 
-        /// <summary>Logs a message.</summary>
-        public static void Log(object message, Object context) => Log(message);
-
         /// <summary>Logs a formatted message.</summary>
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 
         /// <summary>Logs a warning.</summary>
         public static void LogWarning(object message) => Write("warning: ", message);
 
-        /// <summary>Logs a warning.</summary>
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-
         /// <summary>Logs an error.</summary>
         public static void LogError(object message) => Write("error: ", message);
-
-        /// <summary>Logs an error.</summary>
-        public static void LogError(object message, Object context) => LogError(message);
 
         /// <summary>Logs a formatted error.</summary>
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
@@ -69,18 +45,6 @@ namespace UnityEngine
             Write("error: ", stack ? exception.ToString() : $"{exception.GetType().Name}: {exception.Message}");
         }
 
-        /// <summary>Logs an exception.</summary>
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-
-        /// <summary>Draws a debug line (nothing to draw here).</summary>
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f)
-        {
-        }
-
-        /// <summary>Draws a debug ray (nothing to draw here).</summary>
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f)
-        {
-        }
     }
 
     /// <summary>The simulated clock: advances by Engine.FrameTime each frame.</summary>
@@ -109,18 +73,10 @@ namespace UnityEngine
         /// <summary>Scale of game time against unscaled time.</summary>
         public static float timeScale { get; set; } = 1f;
 
-        /// <summary>The engine's unscaled clock (simulated, not the wall clock).</summary>
-        public static float realtimeSinceStartup => unscaledTime;
-
-        /// <summary>Game time since the last scene load.</summary>
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-
-        internal static float levelLoadTime;
-
         internal static void Reset()
         {
             gameTime = realTime = 0;
-            deltaTime = unscaledDeltaTime = levelLoadTime = 0f;
+            deltaTime = unscaledDeltaTime = 0f;
             frameCount = 0;
             timeScale = 1f;
         }
@@ -178,32 +134,17 @@ namespace UnityEngine
             set => streaming = value;
         }
 
-        /// <summary>The app's data folder (the program's folder).</summary>
-        public static string dataPath => AppContext.BaseDirectory;
-
         /// <summary>App version: host-settable; APP_VERSION or "1.0.0".</summary>
         public static string version { get; set; } = Environment.GetEnvironmentVariable("APP_VERSION") ?? "1.0.0";
 
         /// <summary>The platform (host-settable; Windows desktop by default).</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
 
-        /// <summary>Always false: this is a player.</summary>
-        public static bool isEditor => false;
-
-        /// <summary>Always true while the engine runs.</summary>
-        public static bool isPlaying => true;
-
         /// <summary>Whether the window has focus (host-settable).</summary>
         public static bool isFocused { get; set; } = true;
 
         /// <summary>Network reachability (host-settable).</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-
-        /// <summary>Target frame rate (kept only).</summary>
-        public static int targetFrameRate { get; set; } = -1;
-
-        /// <summary>Run in background (kept only).</summary>
-        public static bool runInBackground { get; set; }
 
         /// <summary>Records the URL in Engine.OpenedUrls and logs it.</summary>
         public static void OpenURL(string url)

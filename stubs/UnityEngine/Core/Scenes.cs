@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
         public int handle;
         public string name;
         public int buildIndex;
-        public bool loaded;
     }
 
     /// <summary>How a scene is loaded.</summary>
@@ -35,34 +34,8 @@ namespace UnityEngine.SceneManagement
         /// <summary>Index in the build list (-1 when not in it).</summary>
         public int buildIndex => data?.buildIndex ?? -1;
 
-        /// <summary>Whether loading has finished.</summary>
-        public bool isLoaded => data != null && data.loaded;
-
         /// <summary>A handle unique to the loaded scene.</summary>
         public int handle => data?.handle ?? 0;
-
-        /// <summary>Whether this names a scene.</summary>
-        public bool IsValid() => data != null;
-
-        /// <summary>The scene's root objects, active or not.</summary>
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            foreach (var go in Engine.objects)
-            {
-                if (data != null && !go.destroyed && ReferenceEquals(go.transform.parentTr, null) && go.sceneData == data && !go.isPrefabAsset)
-                {
-                    list.Add(go);
-                }
-            }
-            return list.ToArray();
-        }
-
-        /// <summary>Same scene.</summary>
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-
-        /// <summary>Different scenes.</summary>
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
 
         /// <summary>Same scene.</summary>
         public override bool Equals(object other) => other is Scene s && s.data == data;
@@ -77,15 +50,11 @@ namespace UnityEngine.SceneManagement
         static readonly List<(string name, Action builder)> build = new List<(string, Action)>();
         static int nextHandle = 1;
         static int pendingIndex = -1;
-        static AsyncOperation pendingOp;
         internal static SceneData Active = NewScene("Untitled", -1);
         internal static SceneData DontDestroyScene = NewScene("DontDestroyOnLoad", -1);
 
         /// <summary>Raised after a scene's objects got Awake/OnEnable, before their Start.</summary>
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-        /// <summary>Number of scenes in the build list.</summary>
-        public static int sceneCountInBuildSettings => build.Count;
 
         /// <summary>Host API: adds a scene to the build list (index = registration order); builder creates its objects.</summary>
         public static void Register(string name, Action builder) => build.Add((name, builder));
@@ -104,7 +73,6 @@ namespace UnityEngine.SceneManagement
                 if (Engine.inFrame)
                 {
                     pendingIndex = sceneBuildIndex;
-                    pendingOp = null;
                 }
                 else
                 {
@@ -113,22 +81,7 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        /// <summary>Loads the scene by name at the end of the frame.</summary>
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(IndexOf(sceneName));
-
-        /// <summary>Loads the scene by build index at the end of the frame.</summary>
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            if (!Check(sceneBuildIndex))
-            {
-                return null;
-            }
-            pendingIndex = sceneBuildIndex;
-            pendingOp = new AsyncOperation { progress = 0.9f };
-            return pendingOp;
-        }
-
-        static SceneData NewScene(string name, int index) => new SceneData { handle = nextHandle++, name = name, buildIndex = index, loaded = true };
+        static SceneData NewScene(string name, int index) => new SceneData { handle = nextHandle++, name = name, buildIndex = index };
 
         static int IndexOf(string name)
         {
@@ -154,19 +107,16 @@ namespace UnityEngine.SceneManagement
             return false;
         }
 
-        // End of frame: runs a pending load (an async one only once activation is allowed).
+        // End of frame: runs a pending load.
         internal static void EndOfFrame()
         {
-            if (pendingIndex < 0 || (pendingOp != null && !pendingOp.allowSceneActivation))
+            if (pendingIndex < 0)
             {
                 return;
             }
-            var op = pendingOp;
             int index = pendingIndex;
             pendingIndex = -1;
-            pendingOp = null;
             Load(index);
-            op?.Finish();
         }
 
         static void Load(int index)
@@ -179,10 +129,7 @@ namespace UnityEngine.SceneManagement
                 }
             }
             Active = NewScene(build[index].name, index);
-            Active.loaded = false;
-            Time.levelLoadTime = Time.time;
             Engine.RunDeferred(build[index].builder);
-            Active.loaded = true;
             var scene = new Scene(Active);
             Engine.Guard(() => sceneLoaded?.Invoke(scene, LoadSceneMode.Single));
         }
@@ -191,7 +138,6 @@ namespace UnityEngine.SceneManagement
         {
             build.Clear();
             pendingIndex = -1;
-            pendingOp = null;
             sceneLoaded = null;
             Active = NewScene("Untitled", -1);
             DontDestroyScene = NewScene("DontDestroyOnLoad", -1);

@@ -55,20 +55,6 @@ namespace UnityEngine
         /// <summary>World scale (approximate under rotated non-uniform parents, as in Unity).</summary>
         public Vector3 lossyScale => ReferenceEquals(parentTr, null) ? localScl : Vector3.Scale(parentTr.lossyScale, localScl);
 
-        /// <summary>World rotation as Euler angles in degrees.</summary>
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
-        /// <summary>Local rotation as Euler angles in degrees.</summary>
-        public Vector3 localEulerAngles
-        {
-            get => localRot.eulerAngles;
-            set => localRot = Quaternion.Euler(value);
-        }
-
         /// <summary>World +Z axis.</summary>
         public Vector3 forward
         {
@@ -78,9 +64,6 @@ namespace UnityEngine
 
         /// <summary>World +X axis.</summary>
         public Vector3 right => rotation * Vector3.right;
-
-        /// <summary>World +Y axis.</summary>
-        public Vector3 up => rotation * Vector3.up;
 
         /// <summary>The parent (setting it keeps the world placement).</summary>
         public Transform parent
@@ -144,13 +127,6 @@ namespace UnityEngine
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        /// <summary>Sets world position and rotation together.</summary>
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
         /// <summary>A descendant by name or path ("A/B"), active or not.</summary>
         public Transform Find(string n)
         {
@@ -166,9 +142,6 @@ namespace UnityEngine
             return t;
         }
 
-        /// <summary>Index among the parent's children.</summary>
-        public int GetSiblingIndex() => ReferenceEquals(parentTr, null) ? 0 : parentTr.children.IndexOf(this);
-
         /// <summary>Moves this among the parent's children.</summary>
         public void SetSiblingIndex(int index)
         {
@@ -179,34 +152,6 @@ namespace UnityEngine
             var list = parentTr.children;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        /// <summary>Moves this to the end of the parent's children.</summary>
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        /// <summary>Moves this to the start of the parent's children.</summary>
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        /// <summary>Whether this is p or under p.</summary>
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; !ReferenceEquals(t, null); t = t.parentTr)
-            {
-                if (ReferenceEquals(t, p))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        /// <summary>Unparents every child (keeping world placement).</summary>
-        public void DetachChildren()
-        {
-            foreach (var c in children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
         }
 
         /// <summary>Local point to world.</summary>
@@ -224,14 +169,8 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
         }
 
-        /// <summary>Local direction to world (rotation only).</summary>
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
         /// <summary>World direction to local (rotation only).</summary>
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        /// <summary>Rotates so forward points at the target.</summary>
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
 
         /// <summary>Rotates so forward points at the world position.</summary>
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
@@ -245,12 +184,6 @@ namespace UnityEngine
                 rotation = Quaternion.LookRotation(dir, worldUp);
             }
         }
-
-        /// <summary>Rotates by Euler angles.</summary>
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) => ApplyRotation(Quaternion.Euler(eulers), relativeTo);
-
-        /// <summary>Rotates by Euler angles.</summary>
-        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
 
         /// <summary>Rotates around an axis by an angle in degrees.</summary>
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => ApplyRotation(Quaternion.AngleAxis(angle, axis), relativeTo);
@@ -266,9 +199,6 @@ namespace UnityEngine
                 rotation = q * rotation;
             }
         }
-
-        /// <summary>Moves by a vector in the object's or the world's axes.</summary>
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
 
         /// <summary>Iterates over the children.</summary>
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

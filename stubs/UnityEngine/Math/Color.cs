@@ -19,18 +19,6 @@ namespace UnityEngine
         /// <summary>Opaque white.</summary>
         public static Color white => new Color(1f, 1f, 1f, 1f);
 
-        /// <summary>Interpolation with t clamped to [0,1].</summary>
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
-
-        /// <summary>Approximate equality.</summary>
-        public static bool operator ==(Color x, Color y) =>
-            Math.Abs(x.r - y.r) < 1e-5f && Math.Abs(x.g - y.g) < 1e-5f && Math.Abs(x.b - y.b) < 1e-5f && Math.Abs(x.a - y.a) < 1e-5f;
-        /// <summary>Negation of ==.</summary>
-        public static bool operator !=(Color x, Color y) => !(x == y);
 
         /// <summary>Exact component equality.</summary>
         public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;

@@ -25,8 +25,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         /// <summary>Absolute value.</summary>
         public static float Abs(float f) => Math.Abs(f);
-        /// <summary>Absolute value.</summary>
-        public static int Abs(int i) => Math.Abs(i);
         /// <summary>f to the power p.</summary>
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         /// <summary>Sine of an angle in radians.</summary>
@@ -39,10 +37,6 @@ namespace UnityEngine
         public static int RoundToInt(float f) => (int)Math.Round(f);
         /// <summary>Smaller of two values.</summary>
         public static float Min(float a, float b) => a < b ? a : b;
-        /// <summary>Smaller of two values.</summary>
-        public static int Min(int a, int b) => a < b ? a : b;
-        /// <summary>Larger of two values.</summary>
-        public static float Max(float a, float b) => a > b ? a : b;
         /// <summary>Larger of two values.</summary>
         public static int Max(int a, int b) => a > b ? a : b;
     }

@@ -18,12 +18,8 @@ namespace UnityEngine
         /// <summary>Creates a rectangle.</summary>
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-        /// <summary>(x, y).</summary>
-        public Vector2 position => new Vector2(x, y);
         /// <summary>(width, height).</summary>
         public Vector2 size => new Vector2(width, height);
-        /// <summary>Centre point.</summary>
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         /// <summary>"(x:.., y:.., width:.., height:..)".</summary>
         public override string ToString()
         {

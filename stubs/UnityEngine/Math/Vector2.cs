@@ -42,12 +42,8 @@ namespace UnityEngine
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         /// <summary>Difference.</summary>
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        /// <summary>Negation.</summary>
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         /// <summary>Scaling.</summary>
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        /// <summary>Scaling.</summary>
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         /// <summary>Division by a scalar.</summary>
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         /// <summary>Approximate equality.</summary>

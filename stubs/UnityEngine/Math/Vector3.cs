@@ -13,9 +13,6 @@ namespace UnityEngine
         /// <summary>Creates a vector.</summary>
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
-        /// <summary>Creates a vector with z = 0.</summary>
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
-
         /// <summary>(0, 0, 0).</summary>
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         /// <summary>(1, 1, 1).</summary>

@@ -76,17 +76,11 @@ namespace UnityEngine
         public Vector3 moveDirection { get; internal set; }
         /// <summary>Length of the move.</summary>
         public float moveLength { get; internal set; }
-        /// <summary>GameObject of the collider touched.</summary>
-        public GameObject gameObject => collider.gameObject;
-        /// <summary>Transform of the collider touched.</summary>
-        public Transform transform => collider.transform;
     }
 
     /// <summary>A capsule that moves by Move, stands on the tops of solid colliders below it.</summary>
     public class CharacterController : Collider
     {
-        Vector3 lastVelocity;
-
         /// <summary>Centre in local space.</summary>
         public Vector3 center { get; set; } = Vector3.zero;
         /// <summary>Capsule height.</summary>
@@ -97,8 +91,6 @@ namespace UnityEngine
         public float stepOffset { get; set; } = 0.3f;
         /// <summary>Whether the last move ended on the ground.</summary>
         public bool isGrounded { get; private set; }
-        /// <summary>Velocity of the last move.</summary>
-        public Vector3 velocity => lastVelocity;
 
         internal override bool IsBody => true;
 
@@ -156,8 +148,6 @@ namespace UnityEngine
             }
             transform.position = start + flat + new Vector3(0f, dy, 0f);
             isGrounded = (flags & CollisionFlags.Below) != 0;
-            float dt = Time.deltaTime;
-            lastVelocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
             if (touched != null && motion.sqrMagnitude > 0f)
             {
                 Bounds nb = bounds;

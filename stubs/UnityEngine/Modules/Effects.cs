@@ -1,6 +1,5 @@
-// Stand-in for Unity's ParticleSystem (play state, host-queued collisions that drive
-// OnParticleCollision), ParticleCollisionEvent, ParticlePhysicsExtensions, and
-// UnityEngine.Video's VideoPlayer (state only; nothing is decoded).
+// Stand-in for Unity's ParticleSystem (stop state, host-queued collisions that drive
+// OnParticleCollision), ParticleCollisionEvent, ParticlePhysicsExtensions, and UnityEngine.Video's VideoPlayer (state only; nothing is decoded).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,8 +7,6 @@ namespace UnityEngine
     /// <summary>One particle collision.</summary>
     public struct ParticleCollisionEvent
     {
-        /// <summary>Point of contact.</summary>
-        public Vector3 intersection;
         /// <summary>The component hit (a collider, else the hit object's transform).</summary>
         public Component colliderComponent;
     }
@@ -20,21 +17,13 @@ namespace UnityEngine
         internal readonly Dictionary<GameObject, List<ParticleCollisionEvent>> collisions = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
         bool playing = true;
 
-        /// <summary>Whether it emits.</summary>
-        public bool isPlaying => playing;
-        /// <summary>Starts emitting.</summary>
-        public void Play() => playing = true;
         /// <summary>Stops emitting.</summary>
         public void Stop() => playing = false;
 
-        /// <summary>Host API: particles hit 'other' at a point; sends OnParticleCollision(other) to this object's scripts.</summary>
-        public void Collide(GameObject other, Vector3 point)
+        /// <summary>Host API: particles hit 'other'; sends OnParticleCollision(other) to this object's scripts.</summary>
+        public void Collide(GameObject other)
         {
-            var e = new ParticleCollisionEvent
-            {
-                intersection = point,
-                colliderComponent = (Component)other.GetComponent<Collider>() ?? other.transform,
-            };
+            var e = new ParticleCollisionEvent { colliderComponent = (Component)other.GetComponent<Collider>() ?? other.transform };
             collisions[other] = new List<ParticleCollisionEvent> { e };
             gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
             collisions.Remove(other);

@@ -45,8 +45,6 @@ namespace UnityEngine.AI
             set => SetDestination(value);
         }
 
-        /// <summary>Whether the agent has a destination.</summary>
-        public bool hasPath => hasDest;
         /// <summary>Distance left to the destination (0 without one).</summary>
         public float remainingDistance => hasDest ? Vector3.Distance(nextPosition, dest) : 0f;
         /// <summary>Next corner of the path: the destination itself.</summary>

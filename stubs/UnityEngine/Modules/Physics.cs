@@ -27,8 +27,6 @@ namespace UnityEngine
         public float distance;
         /// <summary>The collider hit.</summary>
         public Collider collider;
-        /// <summary>Transform of the collider hit.</summary>
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     /// <summary>Physics queries and the per-frame trigger check.</summary>
