@@ -2,9 +2,11 @@
 // frames between commands, and prints what a user would see.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ExitGames.Client.Photon;
 using FrostweepGames.Plugins.GoogleCloud.StreamingSpeechRecognition;
 using MetaversePack.Runtime;
@@ -28,11 +30,13 @@ namespace Example
         public const float StepSeconds = 0.1f;
 
         readonly TextWriter output;
+        readonly bool realTime;
 
-        /// <summary>Prints to the given writer.</summary>
-        public ConsolePlayer(TextWriter output)
+        /// <summary>Prints to the given writer; with realTime, frames keep pace with the wall clock as in Unity's window.</summary>
+        public ConsolePlayer(TextWriter output, bool realTime = false)
         {
             this.output = output;
+            this.realTime = realTime;
         }
 
         /// <summary>Runs commands until `quit`, the end of input, or Application.Quit.</summary>
@@ -65,9 +69,11 @@ namespace Example
                     case "select": Select(rest); break;
                     case "slide": Slide(rest); break;
                     case "key": Key(rest); break;
-                    case "wait": Engine.RunFor(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "wait": RunFor(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "goto": Goto(rest); break;
                     case "say": Say(rest); break;
+                    case "particles": Particles(rest); break;
+                    case "drag": Drag(rest); break;
                     case "remote": Remote(rest); break;
                     case "show": Show(rest); break;
                     default: output.WriteLine($"unknown command: {words[0]}"); return;
@@ -77,7 +83,26 @@ namespace Example
             {
                 output.WriteLine($"refused: {e.Message}");
             }
-            Engine.RunFor(StepSeconds);
+            RunFor(StepSeconds);
+        }
+
+        // Runs frames for that much game time; in real time, no frame runs ahead of the wall clock.
+        void RunFor(float seconds)
+        {
+            if (!realTime)
+            {
+                Engine.RunFor(seconds);
+                return;
+            }
+            var clock = Stopwatch.StartNew();
+            int frames = (int)Math.Ceiling(seconds / Engine.FrameTime - 1e-4);
+            for (int i = 1; i <= frames; i++)
+            {
+                Engine.Tick();
+                int ahead = (int)(i * Engine.FrameTime * 1000 - clock.ElapsedMilliseconds);
+                if (ahead > 0)
+                    Thread.Sleep(ahead);
+            }
         }
 
         static (string, string) Split(string rest)
@@ -153,6 +178,30 @@ namespace Example
                 output.WriteLine("refused: speech recognition is not listening");
         }
 
+        // A pointer drag on the object through its event handlers: down, a move of dx (Pointer.current.delta), up.
+        void Drag(string rest)
+        {
+            var (name, dx) = Split(rest);
+            GameObject go = Find(name) ?? throw new ArgumentException($"no object {name}");
+            if (!go.activeInHierarchy)
+                throw new ArgumentException($"{name} is not active");
+            var data = new PointerEventData();
+            foreach (var handler in go.GetComponents<IPointerDownHandler>())
+                handler.OnPointerDown(data);
+            InputHost.Set("mouse/delta", new Vector2(float.Parse(dx, CultureInfo.InvariantCulture), 0));
+            foreach (var handler in go.GetComponents<IPointerMoveHandler>())
+                handler.OnPointerMove(data);
+            foreach (var handler in go.GetComponents<IPointerUpHandler>())
+                handler.OnPointerUp(data);
+        }
+
+        // The engine's particle collision: the particles of a system hit an object.
+        void Particles(string rest)
+        {
+            var (system, target) = Split(rest);
+            Need<ParticleSystem>(system).Collide(Find(target) ?? throw new ArgumentException($"no object {target}"));
+        }
+
         void Remote(string rest)
         {
             var (verb, args) = Split(rest);
@@ -198,6 +247,11 @@ namespace Example
         static object Parse(string value)
         {
             if (value.Contains(';')) return value.Split(';'); // a string[]
+            if (value.Count(c => c == ',') == 3) // x,y,z,w: a rotation
+            {
+                float[] q = value.Split(',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+                return new Quaternion(q[0], q[1], q[2], q[3]);
+            }
             if (bool.TryParse(value, out bool b)) return b;
             if (int.TryParse(value, out int i)) return i;
             if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) return f;
@@ -243,11 +297,14 @@ namespace Example
         void ShowTree(Transform t, string indent)
         {
             var go = t.gameObject;
-            var parts = go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name);
+            var parts = go.GetComponents<Component>().Where(c => !(c is Transform))
+                .Select(c => c is ParticleSystem ps && !ps.isPlaying ? "ParticleSystem(stopped)" : c.GetType().Name);
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             string sprite = go.GetComponent<Image>()?.sprite?.name;
+            string texture = go.GetComponent<MeshRenderer>()?.material?.mainTexture?.name;
             output.WriteLine($"{indent}{go.name} [{(go.activeSelf ? "on" : "off")}] {string.Join(" ", parts)}"
-                + (text != null ? $" \"{text}\"" : "") + (sprite != null ? $" sprite={sprite}" : "") + $" at {t.position}");
+                + (text != null ? $" \"{text}\"" : "") + (sprite != null ? $" sprite={sprite}" : "") + (texture != null ? $" texture={texture}" : "") + $" at {t.position}"
+                + (Quaternion.Angle(t.rotation, Quaternion.identity) > 0.01f ? $" rotation {t.rotation}" : ""));
             foreach (Transform child in t)
                 ShowTree(child, indent + "  ");
         }

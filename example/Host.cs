@@ -35,6 +35,7 @@ namespace Example
             Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Web = WebServer.Start(persistentDataPath);
             Environment.SetEnvironmentVariable("WEB_BASE_URL", Web.BaseUrl);
+            Environment.SetEnvironmentVariable("LIVE_STREAMS_DIR", Web.LiveStreamsDir);
             Scenes.Register();
             SceneManager.LoadScene(0);
             Engine.Tick();

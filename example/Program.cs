@@ -19,7 +19,7 @@ namespace Example
             if (string.IsNullOrEmpty(dataPath))
                 dataPath = Path.Combine(Directory.GetCurrentDirectory(), "persistent");
             Host.Start(Path.GetFullPath(dataPath));
-            new ConsolePlayer(Console.Out).Run(Console.In);
+            new ConsolePlayer(Console.Out, realTime: true).Run(Console.In);
             Host.Stop();
             return 0;
         }

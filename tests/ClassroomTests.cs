@@ -86,7 +86,7 @@ namespace Tests
             Assert.Null(ConsolePlayer.Find("MuteAll"));
             Assert.Equal("Mario (Coach)", Text("RemotePlayer/Nameplate/Nickname"));
             Assert.StartsWith("In sede sono presenti dei coach", MetaversePack.Runtime.InteractionManager.interactionText.text);
-            Object.FindObjectOfType<TutorWarning>().TeleportToTutor();
+            Do("wait 1", "click TeleportToCoach");
             Assert.Equal(coach.transform.position, Me.transform.position);
         }
 

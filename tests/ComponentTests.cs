@@ -31,7 +31,7 @@ namespace Tests
             Assert.Single(Object.FindObjectsOfType<EventSystem>(), e => e.isActiveAndEnabled);
 
             // The extinguisher's particles hitting the campfire put it out.
-            ConsolePlayer.Find("Extinguisher").GetComponent<ParticleSystem>().Collide(ConsolePlayer.Find("Campfire"));
+            Do("particles Extinguisher Campfire");
             Assert.True(Object.FindObjectOfType<ExtinguishableFire>().isExtinguished);
 
             Do("key escape", "key mouse/position 1800,500", "key gamepad/leftStick 1,-1", "wait 1");

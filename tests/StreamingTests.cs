@@ -74,7 +74,7 @@ namespace Tests
                 $"-offset_y 0 -i desktop -c:v libx264 -r 30 -preset ultrafast -tune zerolatency -ar 44100 -crf 40 -pix_fmt yuv420p -f flv rtmp://127.0.0.1/live/vis_{code}", start);
             Assert.Contains("ReceiveMetaclassStartStream All", PhotonHost.SentRpcs);
             var screen = ConsolePlayer.Find("Screen").GetComponent<MeshRenderer>();
-            Assert.True(Until(() => screen.material.mainTexture != null));
+            Assert.True(Soon(() => screen.material.mainTexture != null));
             Assert.Contains($"vis_{code}", Host.Web.PlayingStreams);
             Assert.True(Until(() => Locks(true) == 2));
 
@@ -96,6 +96,7 @@ namespace Tests
             Assert.True(Soon(() => Starts.Length == 11 && Streaming is false));
             Assert.Contains("ReceiveMetaclassEndStream All", PhotonHost.SentRpcs);
             Assert.True(ConsolePlayer.Find("StartRec").activeInHierarchy && !ConsolePlayer.Find("StopRec").activeInHierarchy);
+            Assert.Null(ConsolePlayer.Find("Screen").GetComponent<MeshRenderer>().material.mainTexture); // nothing was published
         }
     }
 }

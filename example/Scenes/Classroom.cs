@@ -66,8 +66,7 @@ namespace Example
             panel.gameObject.AddComponent<MenuTutorSelection>().Set("tutorCardPrefab", TutorCardPrefab())
                 .Set("tutorListParent", Obj("List", panel).transform)
                 .Set("noTutorOnlineText", Label("NoCoach", panel, "Nessun coach online").gameObject);
-            var warning = Group("TutorWarning", panel).gameObject.AddComponent<TutorWarning>();
-            Button("TeleportToCoach", warning.transform, warning.TeleportToTutor);
+            Group("TutorWarning", panel).gameObject.AddComponent<TutorWarning>();
         }
 
         static GameObject TutorCardPrefab()

@@ -41,6 +41,7 @@ namespace Example
 
             var fire = Obj<ExtinguishableFire>("Campfire");
             fire.transform.position = new Vector3(6, 0.5f, 6);
+            fire.gameObject.AddComponent<BoxCollider>();
             Obj<ParticleSystem>("Flames", fire.transform);
             var extinguisher = Obj<ParticleSystem>("Extinguisher");
             extinguisher.transform.position = new Vector3(4, 1, 4);

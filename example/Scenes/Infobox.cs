@@ -75,10 +75,13 @@ namespace Example
             // The tutorial panel's "OpenHint"/"CloseHint" animations show and hide the hint bar.
             Transform tutorial = hud.Find("Menu/AllMenu/Tutorial");
             var bar = Group("HintBar", tutorial, alpha: 0);
+            bar.interactable = false;
             hud.Find("InteractionText").SetParent(bar.transform, false);
             var animator = tutorial.GetComponent<Animator>();
-            animator.BindTrigger("OpenHint", () => bar.alpha = 1);
-            animator.BindTrigger("CloseHint", () => bar.alpha = 0);
+            animator.BindTrigger("OpenHint", () => { bar.alpha = 1; bar.interactable = true; });
+            animator.BindTrigger("CloseHint", () => { bar.alpha = 0; bar.interactable = false; });
+            // Beside the coach hint, the button that takes a student to the coach.
+            Button("TeleportToCoach", bar.transform, hud.GetComponentInChildren<TutorWarning>(true).TeleportToTutor);
 
             var canvas = (RectTransform)hud;
             canvas.anchorMin = Vector2.zero;

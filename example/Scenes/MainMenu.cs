@@ -14,6 +14,7 @@ namespace Example
         {
             Obj<ConnectionStabilizer_ZallaTra>("ConnectionStabilizer");
             Obj<EventSystem>("EventSystem");
+            Obj<Exit>("Exit");
 
             Transform canvas = Obj<Canvas>("Canvas").transform;
             Image loading = Obj<Image>("Loading", canvas);

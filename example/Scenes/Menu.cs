@@ -28,7 +28,8 @@ namespace Example
             Button("OpenSettings", main.transform, menu.OpenSettings);
             Button("OpenVenues", main.transform, menu.OpenLevelSelector);
             Button("OpenClassroom", main.transform, menu.OpenMetaClassroom);
-            Button("OpenTutorial", main.transform, menu.TutorialPanelOpen);
+            // The menu closes, then the tutorial opens (the tutorial does not open over the menu).
+            Button("OpenTutorial", main.transform, menu.MenuCloseAction).onClick.AddListener(menu.TutorialPanelOpen);
             Button("ReturnMainMenu", main.transform, menu.ReturnMainMenu);
             Button("ReturnLevelSelector", main.transform, menu.ReturnLevelSelector);
             Button("Quit", main.transform, menu.QuitApplication);

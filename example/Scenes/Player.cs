@@ -27,6 +27,12 @@ namespace Example
             plate.AddComponent<PlayerUIManager_ZallaTra>().Set("nicknameText", nickname)
                 .Set("micOnImage", micOn).Set("tutorImage", tutor);
 
+            // The head shares the camera's rotation on a view of its own.
+            GameObject head = Obj("Head", root.transform);
+            head.transform.localPosition = new Vector3(0, 1.6f, 0);
+            head.AddComponent<PhotonView>();
+            head.AddComponent<PlayerHeadCamRot>();
+
             var speaker = Obj<Speaker>("Speaker", root.transform);
             speaker.gameObject.AddComponent<AudioSource>();
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -31,6 +32,9 @@ namespace WebService
         /// <summary>The SQLite file in the persistent data folder.</summary>
         public string DatabasePath { get; }
 
+        /// <summary>The folder where the stand-in ffmpeg marks the stream it publishes: a file named after the stream holds its pid.</summary>
+        public string LiveStreamsDir { get; }
+
         /// <summary>Versions below this get Code "1" (update required); from data/settings.json, the host may change it.</summary>
         public string MinVersion { get; set; }
 
@@ -57,6 +61,7 @@ namespace WebService
             StartNotice = (string)settings["startNotice"];
             Directory.CreateDirectory(persistentDataPath);
             DatabasePath = Path.Combine(persistentDataPath, "webservice.db");
+            LiveStreamsDir = Directory.CreateDirectory(Path.Combine(persistentDataPath, "live")).FullName;
             InitDatabase();
             for (int attempt = 0; ; attempt++)
             {
@@ -354,7 +359,7 @@ namespace WebService
             });
         }
 
-        /// <summary>WHIP play: answers the SDP offer with its mirror (passive setup, the stream's name) and remembers the stream.</summary>
+        /// <summary>WHIP play of a published stream: answers the SDP offer with its mirror (passive setup, the stream's name) and remembers the stream; 404 while nothing publishes it.</summary>
         private Reply Whip(string method, string stream, string offer)
         {
             if (string.IsNullOrEmpty(stream))
@@ -370,6 +375,10 @@ namespace WebService
             {
                 return Status(400);
             }
+            if (!Published(stream))
+            {
+                return Status(404);
+            }
             var lines = offer.Replace("\r\n", "\n").Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l =>
                 l.StartsWith("a=setup:") ? "a=setup:passive"
                 : l.StartsWith("s=") ? "s=" + stream
@@ -382,6 +391,24 @@ namespace WebService
                 Status = 201, Type = "application/sdp", Location = "/rtc/v1/whip-play/?app=live&stream=" + Uri.EscapeDataString(stream),
                 Body = Encoding.UTF8.GetBytes(string.Join("\r\n", lines) + "\r\n")
             };
+        }
+
+        /// <summary>True while a running process publishes the stream (its file in LiveStreamsDir names the pid).</summary>
+        private bool Published(string stream)
+        {
+            string file = Path.Combine(LiveStreamsDir, Path.GetFileName(stream));
+            if (!File.Exists(file) || !int.TryParse(File.ReadAllText(file).Trim(), out int pid))
+            {
+                return false;
+            }
+            try
+            {
+                return !Process.GetProcessById(pid).HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false; // no such process
+            }
         }
 
         /// <summary>GET /&lt;id&gt;.glb from data/avatars, GET /files/&lt;path&gt; from data/files ("{base}" in JSON becomes BaseUrl).</summary>

@@ -7,7 +7,7 @@ namespace UnityEngine
     /// <summary>One particle collision.</summary>
     public struct ParticleCollisionEvent
     {
-        /// <summary>The component hit (a collider, else the hit object's transform).</summary>
+        /// <summary>The collider hit.</summary>
         public Component colliderComponent;
     }
 
@@ -20,10 +20,18 @@ namespace UnityEngine
         /// <summary>Stops emitting.</summary>
         public void Stop() => playing = false;
 
-        /// <summary>Host API: particles hit 'other'; sends OnParticleCollision(other) to this object's scripts.</summary>
+        /// <summary>True until stopped.</summary>
+        public bool isPlaying => playing;
+
+        /// <summary>Host API: particles hit 'other'; when it has a collider, sends OnParticleCollision(other) to this object's scripts.</summary>
         public void Collide(GameObject other)
         {
-            var e = new ParticleCollisionEvent { colliderComponent = (Component)other.GetComponent<Collider>() ?? other.transform };
+            var collider = other.GetComponent<Collider>();
+            if (collider == null)
+            {
+                return; // particles pass through what has no collider
+            }
+            var e = new ParticleCollisionEvent { colliderComponent = collider };
             collisions[other] = new List<ParticleCollisionEvent> { e };
             gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
             collisions.Remove(other);
