@@ -18,6 +18,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.Video;
 
 namespace Example
 {
@@ -298,7 +299,7 @@ namespace Example
         {
             var go = t.gameObject;
             var parts = go.GetComponents<Component>().Where(c => !(c is Transform))
-                .Select(c => c is ParticleSystem ps && !ps.isPlaying ? "ParticleSystem(stopped)" : c.GetType().Name);
+                .Select(c => c is ParticleSystem ps && !ps.isPlaying ? "ParticleSystem(stopped)" : c is VideoPlayer v && v.isPlaying ? "VideoPlayer(playing)" : c.GetType().Name);
             string text = go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text;
             string sprite = go.GetComponent<Image>()?.sprite?.name;
             string texture = go.GetComponent<MeshRenderer>()?.material?.mainTexture?.name;

@@ -53,6 +53,7 @@ namespace Tests
         [Fact]
         public void CoachCreatesAClassroom_AStudentJoinsItByCode()
         {
+            Db("DELETE FROM vis_roomList"); // the first classroom on the server
             string code = CreateClassroom(" PROF2024"); // the space is trimmed
             Assert.Matches("^[0-9]{4}$", code);
             Assert.Equal("Storia 3B", Db($"SELECT className FROM vis_roomList WHERE name = '{code}'"));

@@ -34,6 +34,12 @@ namespace Tests
             Do("particles Extinguisher Campfire");
             Assert.True(Object.FindObjectOfType<ExtinguishableFire>().isExtinguished);
 
+            // Once the stick is released, the mouse brings the keyboard hint art back.
+            Do("key gamepad/leftStick 1,0");
+            Assert.True(ConsolePlayer.Find("InfoboxHub/InteractionPanel/Hint/Gamepad").activeSelf);
+            Do("key gamepad/leftStick 0,0", "key mouse/position 500,500");
+            Assert.True(ConsolePlayer.Find("InfoboxHub/InteractionPanel/Hint/Keyboard").activeSelf);
+
             Do("key escape", "key mouse/position 1800,500", "key gamepad/leftStick 1,-1", "wait 1");
             Assert.Equal(new Vector2(Screen.width, 0), Mouse.current.position.ReadValue());
             Do("key gamepad/leftStick -1,1", "wait 3");

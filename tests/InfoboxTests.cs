@@ -63,6 +63,8 @@ namespace Tests
             Do("click Close");
             Assert.False(video.isPlaying);
             Assert.True(Player.localPlayerInstance.controlsEnabled);
+            Do("key e", "key escape"); // the close key stops it too
+            Assert.False(video.isPlaying);
         }
 
         [Fact]

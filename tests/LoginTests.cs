@@ -27,6 +27,11 @@ namespace Tests
 
             Do("type Nickname watcher", "click Continue");
             Assert.Equal("Il nickname \"Watcher\" non è utilizzabile", Text(Error));
+
+            // Corrected, the download screen opens without the old message.
+            Do("type Nickname Mario", "click Continue");
+            Assert.True(Until(() => ConsolePlayer.Find("BundleDownload").activeInHierarchy));
+            Assert.Equal("", Text(Error));
         }
 
         [Fact]

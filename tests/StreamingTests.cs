@@ -85,6 +85,12 @@ namespace Tests
             Assert.True(Soon(() => !Running(pid)) && Streaming is false && Until(() => Locks(false) == 2));
             Assert.Contains("ReceiveMetaclassEndStream All", PhotonHost.SentRpcs);
             Assert.Equal("ScreenOff", screen.material.name);
+
+            // With nothing recording, mute-all locks the students and unlocks them again.
+            Do("remote rpc Anna ReceiveForceMuteUnmute False", "remote rpc Luca ReceiveForceMuteUnmute False", "key escape", "key c", "click MuteAll");
+            Assert.Equal(2, Locks(true));
+            Do("remote rpc Anna ReceiveForceMuteUnmute True", "remote rpc Luca ReceiveForceMuteUnmute True", "click MuteAll");
+            Assert.Equal(4, Locks(false));
         }
 
         [Fact]

@@ -38,6 +38,7 @@ public class ButtonHintManager : MonoBehaviour
     {
         inputActions.Enable();
         inputActions.UI.GamepadPointer.performed += OnGamepadStickMove;
+        inputActions.UI.GamepadPointer.canceled += OnGamepadStickMove;
 
         InputUser.onUnpairedDeviceUsed += OnChangeDeviceUsed;
     }
@@ -45,6 +46,7 @@ public class ButtonHintManager : MonoBehaviour
     private void OnDisable()
     {
         inputActions.UI.GamepadPointer.performed -= OnGamepadStickMove;
+        inputActions.UI.GamepadPointer.canceled -= OnGamepadStickMove;
         inputActions.Disable();
         InputUser.onUnpairedDeviceUsed -= OnChangeDeviceUsed;
     }

@@ -237,7 +237,8 @@ public class InGameMenu_ZallaTra : InGameMenu
         else
         {
             object[] result = (object[])parameters["result"];
-            var listShortcodes = (Dictionary<string, object>)result[0];
+            // With no rooms yet, the first statement's result is false: no codes are taken.
+            var listShortcodes = result[0] is false ? new Dictionary<string, object>() : (Dictionary<string, object>)result[0];
 
             if (result[1] is bool && !(bool)result[1])
             {

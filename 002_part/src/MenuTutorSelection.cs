@@ -192,13 +192,13 @@ public class MenuTutorSelection : MonoBehaviour
     public void MuteAllStudentsButton()
     {
         //se l'audio del desktop è in registrazione non si può riabilitare gli studenti
-        if (ScreenRecordControls.instance.StreamAudio && NetworkCommunication.GetAllRoomMute())
+        if (ScreenRecordControls.instance.StreamAudio && ScreenRecordControls.instance.recording && NetworkCommunication.GetAllRoomMute())
         {
             TooltipScreenSpaceUI.instance.ShowTooltip("Non è possibile riattivare gli studenti perchè è attiva la registrazione dell'audio del desktop.\nDisattivare l'audio del desktop per riattivare automaticamente gli studenti.",6);
             return;
         }
 
-        // Reached when streaming is off or the room is not muted, so muting is never blocked.
+        // Reached when no desktop audio is being recorded or the room is not muted, so muting is never blocked.
         MuteUnmuteAllStudents();
     }
 

@@ -366,6 +366,8 @@ namespace MetaversePack.Runtime
         public void InfoboxPanelClose()
         {
             infoboxLoader.isOpen = false;
+            // Closing by key stops a video as the close button does.
+            infoboxLoader.StopVideo();
             SetActiveMenuCanvasGroup(infoboxPanelCG, false);
         }
 

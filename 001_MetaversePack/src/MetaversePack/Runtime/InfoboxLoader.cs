@@ -81,6 +81,9 @@ namespace MetaversePack.Runtime
             }
         }
 
+        /// <summary>Stops the video player.</summary>
+        internal void StopVideo() => videoPlayer.Stop();
+
         internal async void LoadInfobox(InfoboxData infoboxData = null, InfoboxTrigger infoboxTrigger = null)
         {
             closeButton.onClick.RemoveAllListeners();

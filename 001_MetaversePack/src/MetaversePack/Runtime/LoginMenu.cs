@@ -324,6 +324,7 @@ namespace MetaversePack.Runtime
                 nicknameInputField.interactable = true;
                 editAvatarButton.interactable = true;
                 continueButton.interactable = true;
+                this.StartCoroutine(SetErrorText(""));
                 return;
             }
 
