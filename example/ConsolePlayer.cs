@@ -2,11 +2,9 @@
 // frames between commands, and prints what a user would see.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using ExitGames.Client.Photon;
 using FrostweepGames.Plugins.GoogleCloud.StreamingSpeechRecognition;
 using MetaversePack.Runtime;
@@ -70,7 +68,7 @@ namespace Example
                     case "select": Select(rest); break;
                     case "slide": Slide(rest); break;
                     case "key": Key(rest); break;
-                    case "wait": RunFor(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "wait": Engine.RunFor(float.Parse(rest, CultureInfo.InvariantCulture), realTime); break;
                     case "goto": Goto(rest); break;
                     case "say": Say(rest); break;
                     case "particles": Particles(rest); break;
@@ -84,26 +82,7 @@ namespace Example
             {
                 output.WriteLine($"refused: {e.Message}");
             }
-            RunFor(StepSeconds);
-        }
-
-        // Runs frames for that much game time; in real time, no frame runs ahead of the wall clock.
-        void RunFor(float seconds)
-        {
-            if (!realTime)
-            {
-                Engine.RunFor(seconds);
-                return;
-            }
-            var clock = Stopwatch.StartNew();
-            int frames = (int)Math.Ceiling(seconds / Engine.FrameTime - 1e-4);
-            for (int i = 1; i <= frames; i++)
-            {
-                Engine.Tick();
-                int ahead = (int)(i * Engine.FrameTime * 1000 - clock.ElapsedMilliseconds);
-                if (ahead > 0)
-                    Thread.Sleep(ahead);
-            }
+            Engine.RunFor(StepSeconds, realTime);
         }
 
         static (string, string) Split(string rest)

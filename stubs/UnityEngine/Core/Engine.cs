@@ -113,13 +113,19 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames for the given game seconds.</summary>
-        public static void RunFor(float seconds)
+        /// <summary>Runs frames for the given game seconds; with realTime no frame runs ahead of the wall clock, as in Unity's window.</summary>
+        public static void RunFor(float seconds, bool realTime = false)
         {
+            var clock = Stopwatch.StartNew();
             int frames = (int)Math.Ceiling(seconds / FrameTime - 1e-4);
-            for (int i = 0; i < frames; i++)
+            for (int i = 1; i <= frames; i++)
             {
                 Tick();
+                int ahead = (int)(i * FrameTime * 1000 - clock.ElapsedMilliseconds);
+                if (realTime && ahead > 0)
+                {
+                    Thread.Sleep(ahead);
+                }
             }
         }
 
