@@ -30,7 +30,7 @@ namespace MetaversePack.Runtime
         {
             // Only the local player's own collider shows the hint and arms interaction; other
             // players entering have no effect here.
-            if (other.GetComponent<PhotonView>().IsMine)
+            if (other.GetComponent<PhotonView>()?.IsMine == true)
             {
                 Utility.FadeCanvasGroup(hintButtonCG, 1, 0.2f, this);
                 // Subscribing on enter and unsubscribing on exit keeps interact tied to standing
@@ -41,7 +41,7 @@ namespace MetaversePack.Runtime
 
         private void OnTriggerExit(Collider other)
         {
-            if (other.GetComponent<PhotonView>().IsMine)
+            if (other.GetComponent<PhotonView>()?.IsMine == true)
             {
 
                 Utility.FadeCanvasGroup(hintButtonCG, 0, 0.2f, this);

@@ -18,7 +18,7 @@ namespace MetaversePack.Runtime
         {
             // Only the local player's own avatar is respawned. Each client handles the avatar it
             // owns.
-            if (other.GetComponent<PhotonView>().IsMine)
+            if (other.GetComponent<PhotonView>()?.IsMine == true)
             {
                 playerSpawner.Respawn();
             }

@@ -39,7 +39,7 @@ namespace MetaversePack.Runtime
         private void OnTriggerEnter(Collider other)
         {
             //Controllo se l'avatar che ha toccato il portale è quello del player
-            if (!other.GetComponent<PhotonView>().IsMine)
+            if (other.GetComponent<PhotonView>()?.IsMine != true)
                 return;
             TriggerMenu();
         }
