@@ -33,7 +33,10 @@ namespace Tests
         [Fact]
         public void PrivateMessageReachesOnlyItsTarget()
         {
+            // Luigi's hub room, so we are not its master client, with a room-owned object in it.
+            PhotonHost.CreateRoom("Luigi", "Hub", null, "HubWorld");
             EnterHub();
+            new GameObject("Door").AddComponent<PhotonView>();
             Do("remote join Luigi", "remote join Anna");
             var luigi = new Inbox("Luigi");
             var anna = new Inbox("Anna");

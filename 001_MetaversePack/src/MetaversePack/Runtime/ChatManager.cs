@@ -134,7 +134,7 @@ namespace MetaversePack.Runtime
                 {
                     if (!servPlayer.IsMine)
                     {
-                        if (servPlayer.Owner.NickName == targetPlayer)
+                        if (servPlayer.Owner?.NickName == targetPlayer)
                         {
                             targetPlayer = servPlayer.Owner.UserId;
                             playerFound = true;
