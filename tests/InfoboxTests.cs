@@ -58,6 +58,7 @@ namespace Tests
             Do("goto InfoboxVideo", "wait 0.5", "key e");
             var video = ConsolePlayer.Find("Video").GetComponent<VideoPlayer>();
             Assert.True(video.isPlaying);
+            Texture firstTexture = video.GetComponent<RawImage>().texture;
             Assert.Equal("http://127.0.0.1/files/video/hub.mp4", video.url);
             Assert.Equal("Il metaverso in un video", Text(Title));
             Do("click Close");
@@ -65,6 +66,7 @@ namespace Tests
             Assert.True(Player.localPlayerInstance.controlsEnabled);
             Do("key e", "key escape"); // the close key stops it too
             Assert.False(video.isPlaying);
+            Assert.True(firstTexture == null); // the second open released the first one's texture
         }
 
         [Fact]

@@ -136,6 +136,7 @@ namespace MetaversePack.Runtime
 
         private void CreateAndAssignRenderTexture(InfoboxData infoboxData)
         {
+            Destroy(renderTexture);
             renderTexture = null;
 
             // A new 1280x720 texture with a 24-bit depth buffer is made on every video open and
