@@ -79,7 +79,7 @@ namespace MetaversePack.Runtime {
         }
 
         private async Task<InfoboxDataTextLink> GetTextFromInfoboxDataLink(string url) {
-            UnityWebRequest request = (UnityWebRequest.Get(url));
+            using UnityWebRequest request = (UnityWebRequest.Get(url));
             request.SetRequestHeader("Content-Type","application/json");
             UnityWebRequestAsyncOperation asyncOperation = request.SendWebRequest();
 
@@ -104,7 +104,7 @@ namespace MetaversePack.Runtime {
             List<Sprite> sprites = new List<Sprite>();
 
             foreach (string url in urls) {
-                UnityWebRequest request = UnityWebRequestTexture.GetTexture(url);
+                using UnityWebRequest request = UnityWebRequestTexture.GetTexture(url);
 
                 UnityWebRequestAsyncOperation asyncOperation = request.SendWebRequest();
 
