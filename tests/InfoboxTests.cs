@@ -58,6 +58,7 @@ namespace Tests
             Do("goto InfoboxVideo", "wait 0.5", "key e");
             var video = ConsolePlayer.Find("Video").GetComponent<VideoPlayer>();
             Assert.True(video.isPlaying);
+            Texture firstTexture = video.GetComponent<RawImage>().texture;
             Assert.Equal("http://127.0.0.1/files/video/hub.mp4", video.url);
             Assert.Equal("Il metaverso in un video", Text(Title));
             Do("click Close");
@@ -65,6 +66,7 @@ namespace Tests
             Assert.True(Player.localPlayerInstance.controlsEnabled);
             Do("key e", "key escape"); // the close key stops it too
             Assert.False(video.isPlaying);
+            Assert.True(firstTexture == null); // the second open released the first one's texture
         }
 
         [Fact]
@@ -98,6 +100,30 @@ namespace Tests
             Assert.Equal(1, Alpha("Tooltip"));
             Do("wait 2");
             Assert.Equal(0, Alpha("Tooltip"));
+        }
+
+        [Fact]
+        public void PropFallingThroughTriggersRaisesNoErrors()
+        {
+            EnterHub();
+            var log = new System.IO.StringWriter();
+            var stdout = System.Console.Out;
+            System.Console.SetOut(log);
+            try
+            {
+                // A body with no network view, as a falling prop, through an infobox, a portal and out of the map.
+                var prop = new GameObject("Prop").AddComponent<CharacterController>();
+                foreach (var place in new[] { "InfoboxHub", "PortalVenue_Museo", "OutOfMap" })
+                {
+                    prop.transform.position = ConsolePlayer.Find(place).transform.position;
+                    Do("wait 0.1");
+                }
+            }
+            finally
+            {
+                System.Console.SetOut(stdout);
+            }
+            Assert.DoesNotContain("error:", log.ToString());
         }
     }
 }
