@@ -81,11 +81,12 @@ namespace MetaversePack.Runtime
             float velZ = animatorTrans.InverseTransformDirection(Vector3.Project(magnitude, animatorTrans.forward)).z;
             float velX = animatorTrans.InverseTransformDirection(Vector3.Project(magnitude, animatorTrans.right)).x;
             // Remote avatars blend 7.5% toward the new speed on each step, which smooths the jumpy
-            // positions that arrive over the network.
+            // positions that arrive over the network. The parameters hold half the speed, so they
+            // are doubled back before blending.
             if (!photonView.IsMine)
             {
-                velZ = Mathf.Lerp(animator.GetFloat("SpeedY"), velZ, .075f);
-                velX = Mathf.Lerp(animator.GetFloat("SpeedX"), velX, .075f);
+                velZ = Mathf.Lerp(animator.GetFloat("SpeedY") * 2, velZ, .075f);
+                velX = Mathf.Lerp(animator.GetFloat("SpeedX") * 2, velX, .075f);
             }
             animator.SetFloat("SpeedX", velX * 0.5f);
             animator.SetFloat("SpeedY", velZ * 0.5f);
@@ -175,7 +176,7 @@ namespace MetaversePack.Runtime
             {
                 while (!cameraTrans)
                 {
-                    cameraTrans = Camera.main.transform;
+                    cameraTrans = Camera.main ? Camera.main.transform : null;
                     yield return null;
                 }
             }
