@@ -3,6 +3,7 @@ using Example;
 using MetaversePack.Runtime;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Tests
@@ -51,9 +52,25 @@ namespace Tests
             Do("remote rpc Luigi ReceiveAnimatorTrigger Jump");
             Assert.Contains("Jump", luigi.GetComponentInChildren<Animator>().TriggerHistory);
 
+            // Luigi walks forward at a steady pace: his avatar's blend settles at half his speed, as mine does.
+            Animator luigiAnimator = luigi.GetComponentInChildren<Animator>();
+            Until(() => { luigi.transform.position += Vector3.forward * 0.05f; return false; }, 2);
+            Assert.InRange(luigiAnimator.GetFloat("SpeedY") / (luigiAnimator.GetFloat("Movement") * 24), 0.45f, 0.55f);
+
             Do("goto OutOfMap");
             Assert.True(me.transform.position.y < -20);
             Assert.True(Until(() => Vector3.Distance(me.transform.position, spawn) < 0.1f));
+        }
+
+        [Fact]
+        public void ReleasedStickStopsTheCursorDuringAnInteraction()
+        {
+            EnterHub();
+            Do("goto InfoboxHub", "wait 0.5", "key e", "key t", "key t"); // the tutorial opens and closes over the infobox
+            Do("key gamepad/leftStick 0.5,0", "wait 0.2", "key gamepad/leftStick 0,0");
+            Vector2 cursor = Mouse.current.position.ReadValue();
+            Do("wait 0.5");
+            Assert.Equal(cursor, Mouse.current.position.ReadValue());
         }
 
         [Fact]

@@ -318,6 +318,7 @@ namespace MetaversePack.Runtime
                 enable = false;
                 inputActions.UI.GamepadPointer.started += OnGamepadCursorStartMove;
                 inputActions.UI.GamepadPointer.performed += OnGamepadCursorMove;
+                inputActions.UI.GamepadPointer.canceled += OnGamepadCursorMove;
             }
             else if (enable)
             {
@@ -325,6 +326,7 @@ namespace MetaversePack.Runtime
                 pitch = cameraTransform.localRotation.eulerAngles.x;
                 inputActions.UI.GamepadPointer.started -= OnGamepadCursorStartMove;
                 inputActions.UI.GamepadPointer.performed -= OnGamepadCursorMove;
+                inputActions.UI.GamepadPointer.canceled -= OnGamepadCursorMove;
                 Cursor.lockState = CursorLockMode.Locked;
                 Cursor.visible = false;
             }
