@@ -61,8 +61,8 @@ namespace MetaversePack.Runtime {
         /// </summary>
         public static List<WebRpcCallbackQueue> WebRpcRequestCallbackQueue = new List<WebRpcCallbackQueue>();
         /// <summary>
-        /// Next request id. It advances only when a callback is registered, so calls without a
-        /// callback send the current id again.
+        /// Next request id. It advances after every call, so each reply matches only its own
+        /// request.
         /// </summary>
         private static int webrpcRequestIndex = 0;
 
@@ -284,14 +284,15 @@ namespace MetaversePack.Runtime {
             if (successCallbackObject != null && successCallbackFuncName != null) {
                 WebRpcRequestCallbackQueue.Add(new WebRpcCallbackQueue(webrpcRequestIndex, successCallbackFuncName,
                     successCallbackObject));
-                try {
-                    // Increments after the entry is queued, so the queued id matches the id just
-                    // sent.
-                    webrpcRequestIndex++;
-                }
-                catch (Exception err) {
-                    webrpcRequestIndex = 0;
-                }
+            }
+
+            try {
+                // Increments after the entry is queued, so the queued id matches the id just
+                // sent.
+                webrpcRequestIndex++;
+            }
+            catch (Exception err) {
+                webrpcRequestIndex = 0;
             }
         }
 
