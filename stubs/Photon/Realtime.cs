@@ -166,9 +166,17 @@ namespace Photon.Realtime
         /// <summary>Others may join (set by the host's part to close a room).</summary>
         public bool IsOpen { get => options.IsOpen; set => options.IsOpen = value; }
 
-        /// <summary>Merges props into the room's properties (null removes a key).</summary>
-        public bool SetCustomProperties(Hashtable propertiesToSet)
+        /// <summary>Merges props into the room's properties (null removes a key); with expectedProperties, only
+        /// while each of those keys still holds that value (else nothing changes and false is returned).</summary>
+        public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null)
         {
+            foreach (var expected in expectedProperties ?? new Hashtable())
+            {
+                if (!Equals(CustomProperties[expected.Key], expected.Value))
+                {
+                    return false;
+                }
+            }
             CustomProperties.Merge(propertiesToSet);
             return true;
         }

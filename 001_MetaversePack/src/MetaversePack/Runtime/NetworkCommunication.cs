@@ -173,9 +173,11 @@ namespace MetaversePack.Runtime
             if (PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue(CUSTOM_ROOM_PROPERTIES_KEYS[0],
                     out var mutesState))
             {
-                // The stored dictionary is merged with the new entries and then written back
-                // whole. New values overwrite existing entries for the same user ID.
-                var dictionary = (Dictionary<string, bool>)mutesState;
+                // A copy of the stored dictionary is merged with the new entries and then written
+                // back whole, only while the room still holds the map that was read, so a
+                // concurrent write by another player is not overwritten. New values overwrite
+                // existing entries for the same user ID.
+                var dictionary = new Dictionary<string, bool>((Dictionary<string, bool>)mutesState);
                 foreach (var key in newValues.Keys)
                 {
                     dictionary[key] = newValues[key];
@@ -184,7 +186,7 @@ namespace MetaversePack.Runtime
                 var room = PhotonNetwork.CurrentRoom;
                 var hash = new Hashtable();
                 hash.Add(CUSTOM_ROOM_PROPERTIES_KEYS[0], dictionary);
-                room.SetCustomProperties(hash);
+                room.SetCustomProperties(hash, new Hashtable { { CUSTOM_ROOM_PROPERTIES_KEYS[0], mutesState } });
             }
             else
             {
@@ -276,14 +278,15 @@ namespace MetaversePack.Runtime
 
         public static string GetAvatarURL(Photon.Realtime.Player user)
         {
-            // A player who never saved a URL gets the default avatar.
+            // A player who never saved a URL (or has only the null that Awake seeds) gets the
+            // default avatar.
             if (!user.CustomProperties.ContainsKey(CUSTOM_PROPERTIES_KEYS[1]))
             {
                 return AvatarLoaderUtility.defaultAvatarUrl;
             }
             else
             {
-                return user.CustomProperties[CUSTOM_PROPERTIES_KEYS[1]].ToString();
+                return user.CustomProperties[CUSTOM_PROPERTIES_KEYS[1]]?.ToString() ?? AvatarLoaderUtility.defaultAvatarUrl;
             }
         }
     }
