@@ -140,6 +140,9 @@ namespace UnityEngine
         /// <summary>The platform (host-settable; Windows desktop by default).</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
 
+        /// <summary>True on a phone or tablet (here: Android).</summary>
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android;
+
         /// <summary>Whether the window has focus (host-settable).</summary>
         public static bool isFocused { get; set; } = true;
 

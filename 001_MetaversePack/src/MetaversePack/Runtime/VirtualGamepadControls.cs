@@ -31,7 +31,8 @@ namespace MetaversePack.Runtime
         private void Awake()
         {
             //Eliminiamo i componenti
-            Destroy(gameObject);
+            if (!Application.isMobilePlatform)
+                Destroy(gameObject);
 
             // The knob's parent is cached here because drag positions are converted into its local
             // space.

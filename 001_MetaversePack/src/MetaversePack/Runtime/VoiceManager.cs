@@ -28,7 +28,7 @@ namespace MetaversePack.Runtime
         private void Start()
         {
             if (PlayerPrefs.HasKey(PLAYER_PREFS_MIC_DEVICE) && Microphone.devices.ToList().Exists(device => device == PlayerPrefs.GetString(PLAYER_PREFS_MIC_DEVICE)))
-                MicrophoneUsed?.Invoke(PlayerPrefs.GetString(PLAYER_PREFS_MIC_DEVICE));
+                SetMicrophone(new DeviceInfo(PlayerPrefs.GetString(PLAYER_PREFS_MIC_DEVICE)));
             else
                 MicrophoneUsed?.Invoke(_recorder.MicrophoneDevice.Name);
 
