@@ -91,6 +91,10 @@ namespace Tests
             Assert.Equal(2, Locks(true));
             Do("remote rpc Anna ReceiveForceMuteUnmute True", "remote rpc Luca ReceiveForceMuteUnmute True", "click MuteAll");
             Assert.Equal(4, Locks(false));
+
+            // The scenario menu closed again before it has faded in fades out and frees the menu.
+            Do("click OpenScenarios", "click OpenScenarios");
+            Assert.True(Until(() => ConsolePlayer.Find("Scenarios").GetComponent<CanvasGroup>().alpha == 0 && !MetaversePack.Runtime.InGameMenu.dontOpenMenu));
         }
 
         [Fact]

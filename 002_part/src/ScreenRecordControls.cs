@@ -62,6 +62,7 @@ public class ScreenRecordControls : MonoBehaviour
     #endregion
 
     private CanvasGroup menuCG;
+    private IEnumerator skinMenuFade;
     private MenuTutorSelection menuTutorSelection;
 
     /// <summary>
@@ -257,7 +258,7 @@ public class ScreenRecordControls : MonoBehaviour
 
         var postParmeter = JsonConvert.SerializeObject(gatherInfoDictionary);
         
-        UnityWebRequest request =
+        using UnityWebRequest request =
             UnityWebRequest.Put("http://www.metaclass-api.example/connectionInfo.php/GetSedi", postParmeter);
         request.method = "POST";
         request.SetRequestHeader("Authorization", "Bearer YOUR_API_KEY");
@@ -278,15 +279,15 @@ public class ScreenRecordControls : MonoBehaviour
         var defaultThumb =
             localMetaclassScenarioList.FirstOrDefault(sede => sede.scenarioName == "MetaClass_Default")
                 ?.scenarioPreview;
-        // Only connection errors return early; HTTP or data errors fall through to the JSON parse.
-        if (request.result == UnityWebRequest.Result.ConnectionError)
+        // Any failed request (no connection, an HTTP error page) returns the local list.
+        if (request.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("POST Gather info sedi failed: " + request.error);
             return localMetaclassScenarioList.ToList();
         }
 
         var serverGatherResult =
-            JsonConvert.DeserializeObject<Dictionary<string, object>>(request.downloadHandler.text);
+            JsonConvert.DeserializeObject<Dictionary<string, object>>(request.downloadHandler.text) ?? new Dictionary<string, object>();
         // ResultCode 0 means success; it may arrive as a number or a string, so it is parsed from
         // text.
         if (serverGatherResult.TryGetValue("ResultCode", out var resultCode) &&
@@ -370,8 +371,8 @@ public class ScreenRecordControls : MonoBehaviour
                 }
                 
                 var waiting = await recorderProcess.StartStreamAsync(StreamAudio, monitorDropdown.value);
-                // On failure the panels stay unchanged and the final room update is skipped.
-                if (!waiting) return;
+                // On failure the panels stay unchanged and the room update below publishes it.
+                if (!waiting) break;
 
                 startRecPanel.SetActive(false);
                 stopRecPanel.SetActive(true);
@@ -488,11 +489,13 @@ public class ScreenRecordControls : MonoBehaviour
     
     public void OpenCloseClassroomSkinsMenu()
     {
+        // A fade still running is stopped, so it cannot pull against the new one.
+        if (skinMenuFade != null) StopCoroutine(skinMenuFade);
         if (scenarioMenuCG.interactable)
         {
             scenarioMenuCG.interactable = false;
             scenarioMenuCG.blocksRaycasts = false;
-            StartCoroutine(FadeSkinMenuCanvasGroup(0));
+            StartCoroutine(skinMenuFade = FadeSkinMenuCanvasGroup(0));
 
             // Unlike SwitchFullscreen, this assumes a local player exists.
             Player.localPlayerInstance.ToggleControls(true);
@@ -502,7 +505,7 @@ public class ScreenRecordControls : MonoBehaviour
             InGameMenu.instance.MenuCloseAction();
             scenarioMenuCG.interactable = true;
             scenarioMenuCG.blocksRaycasts = true;
-            StartCoroutine(FadeSkinMenuCanvasGroup(1));
+            StartCoroutine(skinMenuFade = FadeSkinMenuCanvasGroup(1));
 
             Player.localPlayerInstance.ToggleControls(false);
             // Cleared again only when the fade to 0 finishes.
@@ -545,7 +548,7 @@ public class ScreenRecordControls : MonoBehaviour
         bool reqIsUri = Uri.TryCreate(url, UriKind.Absolute, out Uri uriResult) && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
         if (!reqIsUri) return null;
 
-        UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(url);
+        using UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(url);
         uwr.SendWebRequest();
 
         while (!uwr.isDone)
