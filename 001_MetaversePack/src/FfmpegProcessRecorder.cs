@@ -157,6 +157,7 @@ public class FfmpegProcessRecorder : MonoBehaviour
         foreach (var ffmpegProcess in ffmpegProcessesRunning)
         {
             ffmpegProcess.Kill();
+            ffmpegProcess.Dispose();
         }
 
         // SetMonitorActiveId also calls RestartStreamAfterChanges, which returns at once unless a
@@ -198,6 +199,7 @@ public class FfmpegProcessRecorder : MonoBehaviour
 
         Debug.LogMessage(processArgument, Debug.LogType.Verbose);
 
+        process?.Dispose();
         process = new Process();
         process.StartInfo.FileName = Application.streamingAssetsPath + "/ffmpeg/bin/ffmpeg" + ffmpegAppSubname +".exe";
         process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
