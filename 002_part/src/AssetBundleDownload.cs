@@ -53,14 +53,15 @@ public class AssetBundleDownload : MonoBehaviour
 
     private AsyncOperationHandle<GameObject> opHandle;
     /// <summary>
-    /// Async void: exceptions are not observable by a caller, and each call overwrites opHandle, so
-    /// a retry leaves the earlier handle without a Release.
+    /// Async void: exceptions are not observable by a caller; a retry releases the earlier handle
+    /// before opHandle is replaced.
     /// </summary>
     public async void DownloadAssetBundle()
     {
         buttonRetry.SetActive(false);
         SetInfoText("Attesa download...");
         
+        if (opHandle.IsValid()) Addressables.Release(opHandle);
         opHandle = Addressables.LoadAssetAsync<GameObject>(assetName);
         // Completed fires before the polling loop sees IsDone: a web error's message set here is
         // kept, and the Failed branch below covers the other failures.
@@ -187,7 +188,7 @@ public class AssetBundleDownload : MonoBehaviour
         }
 
         var writer = new System.IO.StreamWriter(Application.persistentDataPath + "/localCrcReg.txt", false);
-        writer.WriteAsync(data);
+        writer.Write(data);
         writer.Close();
     }
 

@@ -141,6 +141,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public Exception OperationException => op.Exception;
         /// <summary>0..1 progress.</summary>
         public float PercentComplete => op.Progress;
+        /// <summary>False for a default handle, which names no operation.</summary>
+        public bool IsValid() => op != null;
 
         /// <summary>Raised on the frame the operation finishes (at once if it already has).</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
