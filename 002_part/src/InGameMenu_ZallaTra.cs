@@ -230,8 +230,9 @@ public class InGameMenu_ZallaTra : InGameMenu
             ConnectionStabilizer.Instance.WebRpcCall("Sqlexecute", new Dictionary<string, object>
             {
                 { "sqlQuery",  $"SELECT name FROM {ConnectionStabilizer.appPrefix}roomList; " +
-                                $"SELECT 1 FROM {ConnectionStabilizer.appPrefix}teacherCode WHERE {ConnectionStabilizer.appPrefix}teacherCode.code = '{ConnectionStabilizer_ZallaTra.EscapeSqlValue(teacherCode)}';"
+                                $"SELECT 1 FROM {ConnectionStabilizer.appPrefix}teacherCode WHERE {ConnectionStabilizer.appPrefix}teacherCode.code = @code;"
                 },
+                { "parameters", new Dictionary<string, object> { { "@code", teacherCode } } },
             }, true, theMethod.Name, this);
         }
         else
@@ -308,8 +309,9 @@ public class InGameMenu_ZallaTra : InGameMenu
             ConnectionStabilizer.Instance.WebRpcCall("Sqlexecute", new Dictionary<string, object>
             {
                 { "sqlQuery",   $"SELECT name, className, activeScene FROM {ConnectionStabilizer.appPrefix}roomList WHERE " +
-                                $"name = '{ConnectionStabilizer_ZallaTra.EscapeSqlValue(shortcode)}' LIMIT 1;"
+                                "name = @name LIMIT 1;"
                 },
+                { "parameters", new Dictionary<string, object> { { "@name", shortcode } } },
             }, true, theMethod.Name, this);
 
             metaClassroomInputShortcode.interactable = false;

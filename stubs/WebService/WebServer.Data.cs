@@ -77,7 +77,7 @@ namespace WebService
                 case "sqlexecute":
                     try
                     {
-                        data["result"] = Db(c => RunSql(c, p["sqlQuery"] ?? ""));
+                        data["result"] = Db(c => RunSql(c, p["sqlQuery"] ?? "", json["parameters"] as JObject));
                     }
                     catch (SqliteException e)
                     {
@@ -122,9 +122,9 @@ namespace WebService
 
         /// <summary>
         /// Runs each ';'-separated statement; per statement: false (no row), the row as column → value (one row),
-        /// or row number → value (one column) / row object (several columns).
+        /// or row number → value (one column) / row object (several columns). Named values in parameters are bound.
         /// </summary>
-        private static JArray RunSql(SqliteConnection c, string sql)
+        private static JArray RunSql(SqliteConnection c, string sql, JObject parameters)
         {
             var result = new JArray();
             using var tx = c.BeginTransaction();
@@ -132,6 +132,10 @@ namespace WebService
             {
                 using var cmd = c.CreateCommand();
                 cmd.CommandText = statement;
+                foreach (var v in parameters?.Properties() ?? Enumerable.Empty<JProperty>())
+                {
+                    cmd.Parameters.AddWithValue(v.Name, (v.Value as JValue)?.Value ?? DBNull.Value);
+                }
                 using var r = cmd.ExecuteReader();
                 var rows = new List<JObject>();
                 while (r.Read())
