@@ -100,7 +100,11 @@ namespace Tests
         [Fact]
         public void CoachLocksStudentsOneOrAll_AndSwitchesTheScenario()
         {
+            // Every shortcode but 1234 is taken: the new classroom gets 1234.
+            Db("WITH RECURSIVE n(x) AS (SELECT 0 UNION ALL SELECT x + 1 FROM n WHERE x < 9998) " +
+                "INSERT OR IGNORE INTO vis_roomList SELECT printf('%04d', x), 'Classe', 'MetaClass_Default' FROM n WHERE x <> 1234");
             string code = CreateClassroom("DOCENTE01");
+            Assert.Equal("1234", code);
             Do("remote join Anna", "remote join Luca", "key c");
             PhotonHost.SentRpcs.Clear();
             Card("Anna").GetComponent<Button>().onClick.Invoke();

@@ -186,7 +186,7 @@ public class InGameMenu_ZallaTra : InGameMenu
     {
         int GenerateShortcode(List<object> shortcodeToExclude)
         {
-            IEnumerable<int> range = Enumerable.Range(0, 9999).Where(n => !shortcodeToExclude.Contains(n));
+            IEnumerable<int> range = Enumerable.Range(0, 9999).Where(n => !shortcodeToExclude.Contains(n.ToString().PadLeft(4, '0')));
             System.Random rnd = new System.Random();
 
             if (9999 - shortcodeToExclude.Count <= 0)
