@@ -130,6 +130,17 @@ namespace Tests
         }
 
         [Fact]
+        public void WithNoCoachInTheRoom_TeleportToCoachLeavesMeWhereIAm()
+        {
+            Login("Luca");
+            PhotonHost.CreateRoom("Mario", "0001", new ExitGames.Client.Photon.Hashtable { { "ClassroomName", "Classe demo" } }, "MetaClass_Default");
+            Do("key escape", "click OpenClassroom", "type Shortcode 0001", "click Join");
+            Enter("MetaClass_Default");
+            Do("goto Stairs", "wait 1", "click TeleportToCoach");
+            Assert.DoesNotContain("refused", Output.ToString());
+        }
+
+        [Fact]
         public void CoachLogsInThroughTheTutorPanel()
         {
             string tutorCode = LoginMenu_ZallaTra.TUTOR_CODE;

@@ -48,6 +48,11 @@ public class TutorWarning : MonoBehaviour
     }
     public void TeleportToTutor()
     {
+        // Set only when a coach was present on the first frame, and gone once the coach leaves.
+        if (!tutorTransform)
+        {
+            return;
+        }
         StartCoroutine(CloseWarning());
 
         Camera.main.GetComponentInParent<MetaversePack.Runtime.Player>().transform.position = tutorTransform.position;
