@@ -108,6 +108,20 @@ namespace Tests
             Assert.Equal("FF0000 0.02", SentBrush);
         }
 
+        [Fact]
+        public void LeavingDrawModeLeavesASecondBoardIdle()
+        {
+            SceneManager.sceneLoaded += (s, _) =>
+            {
+                var board = GameObject.Find("Whiteboard");
+                if (board)
+                    Object.Instantiate(board, new Vector3(0, 0, -20), Quaternion.identity);
+            };
+            EnterClassroom();
+            Do("goto Whiteboard", "key e", "key escape");
+            Assert.Equal("Main Camera", Camera.main.name);
+        }
+
         static string Background() =>
             ConsolePlayer.Find("ProjectorScreen").GetComponent<MeshRenderer>().material.GetTexture("_BackGround_Texture").name;
 

@@ -78,12 +78,12 @@ public class Painting : MonoBehaviour
 
     private void OnEnable()
     {
-        InGameMenu_ZallaTra.OnWhiteboardExit += EnableDraw;
+        InGameMenu_ZallaTra.OnWhiteboardExit += ExitDraw;
     }
 
     private void OnDisable()
     {
-        InGameMenu_ZallaTra.OnWhiteboardExit -= EnableDraw;
+        InGameMenu_ZallaTra.OnWhiteboardExit -= ExitDraw;
     }
     private void OnTriggerEnter(Collider other)
     {
@@ -291,6 +291,17 @@ public class Painting : MonoBehaviour
             InteractionManager.ActivateInteraction -= EnableDraw;
 
             InGameMenu_ZallaTra.OnWhiteboardEnter?.Invoke();
+        }
+    }
+
+    /// <summary>
+    /// Leaves draw mode when the menu closes the whiteboard; boards not in draw mode stay as they are.
+    /// </summary>
+    private void ExitDraw()
+    {
+        if (enableDrawing)
+        {
+            EnableDraw();
         }
     }
 
