@@ -89,15 +89,15 @@ public class Painting : MonoBehaviour
     {
 
         // Reacts only to the local player's own collider, so remote avatars don't show the hint or
-        // toggle drawing. Colliders without a PhotonView are not handled here.
-        if (other.GetComponent<PhotonView>().IsMine)
+        // toggle drawing. Colliders without a PhotonView are ignored.
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
             Utility.FadeCanvasGroup(hintButtonCG, 1f, 0.2f, this); InteractionManager.ActivateInteraction += EnableDraw;
         }
     }
     private void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>().IsMine)
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
             Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.2f, this);
             InteractionManager.ActivateInteraction -= EnableDraw;

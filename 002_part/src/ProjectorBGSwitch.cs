@@ -44,9 +44,8 @@ public class ProjectorBGSwitch : MonoBehaviour
     /// <param name="other"></param>
     protected virtual void OnTriggerEnter(Collider other)
     {
-        // Colliders entering here must carry a PhotonView; only the local player's own avatar
-        // reacts.
-        if (other.GetComponent<PhotonView>().IsMine)
+        // Only the local player's own avatar reacts; colliders without a PhotonView are ignored.
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
             Utility.FadeCanvasGroup(hintButtonCG, 1, 0.2f, this);
 
@@ -56,7 +55,7 @@ public class ProjectorBGSwitch : MonoBehaviour
 
     protected void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>().IsMine)
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
             Utility.FadeCanvasGroup(hintButtonCG, 0, 0.2f, this);
             MetaversePack.Runtime.InteractionManager.ActivateInteraction -= ActivateTrigger;
