@@ -72,8 +72,12 @@ public class Painting : MonoBehaviour
             },
             true, null, null
         );
-        ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
-        Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.1f, this);
+        // The hint is PC only, so other builds leave it unassigned.
+        if (hintButtonCG)
+        {
+            ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
+            Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.1f, this);
+        }
     }
 
     private void OnEnable()
@@ -85,6 +89,12 @@ public class Painting : MonoBehaviour
     {
         InGameMenu_ZallaTra.OnWhiteboardExit -= ExitDraw;
     }
+
+    private void OnDestroy()
+    {
+        // Destroyed with the local player inside the trigger, so OnTriggerExit never runs.
+        InteractionManager.ActivateInteraction -= EnableDraw;
+    }
     private void OnTriggerEnter(Collider other)
     {
 
@@ -92,14 +102,21 @@ public class Painting : MonoBehaviour
         // toggle drawing. Colliders without a PhotonView are ignored.
         if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 1f, 0.2f, this); InteractionManager.ActivateInteraction += EnableDraw;
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 1f, 0.2f, this);
+            }
+            InteractionManager.ActivateInteraction += EnableDraw;
         }
     }
     private void OnTriggerExit(Collider other)
     {
         if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.2f, this);
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.2f, this);
+            }
             InteractionManager.ActivateInteraction -= EnableDraw;
         }
     }

@@ -33,9 +33,19 @@ public class ProjectorBGSwitch : MonoBehaviour
             item.material.SetTexture("_BackGround_Texture", backgroundImages[backgroundImageIndex]);
         }
 
-        ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
-        // Hidden until the local player enters the trigger.
-        Utility.FadeCanvasGroup(hintButtonCG, 0, 0.1f, this);
+        // The hint is PC only, so other builds leave it unassigned.
+        if (hintButtonCG)
+        {
+            ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
+            // Hidden until the local player enters the trigger.
+            Utility.FadeCanvasGroup(hintButtonCG, 0, 0.1f, this);
+        }
+    }
+
+    protected virtual void OnDestroy()
+    {
+        // Destroyed with the local player inside the trigger, so OnTriggerExit never runs.
+        MetaversePack.Runtime.InteractionManager.ActivateInteraction -= ActivateTrigger;
     }
 
     /// <summary>
@@ -47,7 +57,10 @@ public class ProjectorBGSwitch : MonoBehaviour
         // Only the local player's own avatar reacts; colliders without a PhotonView are ignored.
         if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 1, 0.2f, this);
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 1, 0.2f, this);
+            }
 
             MetaversePack.Runtime.InteractionManager.ActivateInteraction += ActivateTrigger;
         }
@@ -57,7 +70,10 @@ public class ProjectorBGSwitch : MonoBehaviour
     {
         if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 0, 0.2f, this);
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 0, 0.2f, this);
+            }
             MetaversePack.Runtime.InteractionManager.ActivateInteraction -= ActivateTrigger;
         }
     }
