@@ -186,7 +186,7 @@ public class InGameMenu_ZallaTra : InGameMenu
     {
         int GenerateShortcode(List<object> shortcodeToExclude)
         {
-            IEnumerable<int> range = Enumerable.Range(0, 9999).Where(n => !shortcodeToExclude.Contains(n));
+            IEnumerable<int> range = Enumerable.Range(0, 9999).Where(n => !shortcodeToExclude.Contains(n.ToString().PadLeft(4, '0')));
             System.Random rnd = new System.Random();
 
             if (9999 - shortcodeToExclude.Count <= 0)
@@ -230,8 +230,9 @@ public class InGameMenu_ZallaTra : InGameMenu
             ConnectionStabilizer.Instance.WebRpcCall("Sqlexecute", new Dictionary<string, object>
             {
                 { "sqlQuery",  $"SELECT name FROM {ConnectionStabilizer.appPrefix}roomList; " +
-                                $"SELECT 1 FROM {ConnectionStabilizer.appPrefix}teacherCode WHERE {ConnectionStabilizer.appPrefix}teacherCode.code = '{ConnectionStabilizer_ZallaTra.EscapeSqlValue(teacherCode)}';"
+                                $"SELECT 1 FROM {ConnectionStabilizer.appPrefix}teacherCode WHERE {ConnectionStabilizer.appPrefix}teacherCode.code = @code;"
                 },
+                { "parameters", new Dictionary<string, object> { { "@code", teacherCode } } },
             }, true, theMethod.Name, this);
         }
         else
@@ -308,8 +309,9 @@ public class InGameMenu_ZallaTra : InGameMenu
             ConnectionStabilizer.Instance.WebRpcCall("Sqlexecute", new Dictionary<string, object>
             {
                 { "sqlQuery",   $"SELECT name, className, activeScene FROM {ConnectionStabilizer.appPrefix}roomList WHERE " +
-                                $"name = '{ConnectionStabilizer_ZallaTra.EscapeSqlValue(shortcode)}' LIMIT 1;"
+                                "name = @name LIMIT 1;"
                 },
+                { "parameters", new Dictionary<string, object> { { "@name", shortcode } } },
             }, true, theMethod.Name, this);
 
             metaClassroomInputShortcode.interactable = false;

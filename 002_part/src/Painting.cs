@@ -72,34 +72,51 @@ public class Painting : MonoBehaviour
             },
             true, null, null
         );
-        ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
-        Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.1f, this);
+        // The hint is PC only, so other builds leave it unassigned.
+        if (hintButtonCG)
+        {
+            ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
+            Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.1f, this);
+        }
     }
 
     private void OnEnable()
     {
-        InGameMenu_ZallaTra.OnWhiteboardExit += EnableDraw;
+        InGameMenu_ZallaTra.OnWhiteboardExit += ExitDraw;
     }
 
     private void OnDisable()
     {
-        InGameMenu_ZallaTra.OnWhiteboardExit -= EnableDraw;
+        InGameMenu_ZallaTra.OnWhiteboardExit -= ExitDraw;
+    }
+
+    private void OnDestroy()
+    {
+        // Destroyed with the local player inside the trigger, so OnTriggerExit never runs.
+        InteractionManager.ActivateInteraction -= EnableDraw;
     }
     private void OnTriggerEnter(Collider other)
     {
 
         // Reacts only to the local player's own collider, so remote avatars don't show the hint or
-        // toggle drawing. Colliders without a PhotonView are not handled here.
-        if (other.GetComponent<PhotonView>().IsMine)
+        // toggle drawing. Colliders without a PhotonView are ignored.
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 1f, 0.2f, this); InteractionManager.ActivateInteraction += EnableDraw;
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 1f, 0.2f, this);
+            }
+            InteractionManager.ActivateInteraction += EnableDraw;
         }
     }
     private void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>().IsMine)
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.2f, this);
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 0f, 0.2f, this);
+            }
             InteractionManager.ActivateInteraction -= EnableDraw;
         }
     }
@@ -291,6 +308,17 @@ public class Painting : MonoBehaviour
             InteractionManager.ActivateInteraction -= EnableDraw;
 
             InGameMenu_ZallaTra.OnWhiteboardEnter?.Invoke();
+        }
+    }
+
+    /// <summary>
+    /// Leaves draw mode when the menu closes the whiteboard; boards not in draw mode stay as they are.
+    /// </summary>
+    private void ExitDraw()
+    {
+        if (enableDrawing)
+        {
+            EnableDraw();
         }
     }
 

@@ -33,9 +33,19 @@ public class ProjectorBGSwitch : MonoBehaviour
             item.material.SetTexture("_BackGround_Texture", backgroundImages[backgroundImageIndex]);
         }
 
-        ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
-        // Hidden until the local player enters the trigger.
-        Utility.FadeCanvasGroup(hintButtonCG, 0, 0.1f, this);
+        // The hint is PC only, so other builds leave it unassigned.
+        if (hintButtonCG)
+        {
+            ButtonHintManager.instance.SubscribeToEvent(hintButtonCG.gameObject);
+            // Hidden until the local player enters the trigger.
+            Utility.FadeCanvasGroup(hintButtonCG, 0, 0.1f, this);
+        }
+    }
+
+    protected virtual void OnDestroy()
+    {
+        // Destroyed with the local player inside the trigger, so OnTriggerExit never runs.
+        MetaversePack.Runtime.InteractionManager.ActivateInteraction -= ActivateTrigger;
     }
 
     /// <summary>
@@ -44,11 +54,13 @@ public class ProjectorBGSwitch : MonoBehaviour
     /// <param name="other"></param>
     protected virtual void OnTriggerEnter(Collider other)
     {
-        // Colliders entering here must carry a PhotonView; only the local player's own avatar
-        // reacts.
-        if (other.GetComponent<PhotonView>().IsMine)
+        // Only the local player's own avatar reacts; colliders without a PhotonView are ignored.
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 1, 0.2f, this);
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 1, 0.2f, this);
+            }
 
             MetaversePack.Runtime.InteractionManager.ActivateInteraction += ActivateTrigger;
         }
@@ -56,9 +68,12 @@ public class ProjectorBGSwitch : MonoBehaviour
 
     protected void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>().IsMine)
+        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
         {
-            Utility.FadeCanvasGroup(hintButtonCG, 0, 0.2f, this);
+            if (hintButtonCG)
+            {
+                Utility.FadeCanvasGroup(hintButtonCG, 0, 0.2f, this);
+            }
             MetaversePack.Runtime.InteractionManager.ActivateInteraction -= ActivateTrigger;
         }
     }
