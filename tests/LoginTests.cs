@@ -5,6 +5,7 @@ using MetaversePack.Runtime;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -53,6 +54,36 @@ namespace Tests
             Assert.Equal("Mario", ConsolePlayer.Find("Nickname").GetComponent<TMPro.TMP_InputField>().text);
             Do("click Continue");
             Assert.True(Until(() => GameObject.Find("MainPlayer") != null));
+        }
+
+        [Fact]
+        public void VenueMissingFromTheCatalog_ContinueStaysUsable_ThePopupGoesBackOnce()
+        {
+            Do("type Email mario.rossi@scuola.it", "type Nickname Mario", "click Continue");
+            Assert.True(Until(() => ConsolePlayer.Find("BundleDownload").activeInHierarchy));
+            Do("click StartDownload");
+            Assert.True(Until(() => GameObject.Find("MainPlayer") != null));
+
+            // A portal to a venue whose content is not in the build's catalogue.
+            var closed = ScriptableObject.CreateInstance<InfoSede>();
+            closed.Init("Venue_Chiuso", "Chiuso", "Via Roma 1");
+            Object.FindObjectOfType<PortalToLevel>().Set("levelInfoSede", closed);
+            Do("key t", "goto PortalVenue_Museo");
+            Assert.True(Until(() => Text(Error)?.StartsWith("Si è verificato un errore con il caricamento della scena") == true));
+
+            // Continue meets the same missing venue and stays usable.
+            Do("click Continue", "wait 1");
+            Assert.True(ConsolePlayer.Find("Continue").GetComponent<Button>().interactable);
+            // The popup takes the user back to the last room, on wifi without asking, fetching the
+            // settings once.
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            var stdout = System.Console.Out;
+            var wire = new System.IO.StringWriter();
+            System.Console.SetOut(wire);
+            Do("click ErrorPopup", "wait 2");
+            System.Console.SetOut(stdout);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(wire.ToString(), "POST /serverSettings.php"));
+            Assert.True(Until(() => SceneManager.GetActiveScene().name == "HubWorld" && GameObject.Find("MainPlayer") != null));
         }
 
         long Entries()

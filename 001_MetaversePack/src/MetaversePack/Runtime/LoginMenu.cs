@@ -313,6 +313,9 @@ namespace MetaversePack.Runtime
                     SwitchLoginScreen(LoginScreen.Access);
                     StartCoroutine(SetErrorText("Si è verificato un errore con il caricamento della scena."));
                 }
+                nicknameInputField.interactable = true;
+                editAvatarButton.interactable = true;
+                continueButton.interactable = true;
                 return;
             }
             var requireDownload = await this.CheckBundleRequiresDownload(redirectRoomInfo);
@@ -338,7 +341,12 @@ namespace MetaversePack.Runtime
             continueButton.interactable = true;
             this.StartCoroutine(SetErrorText(""));
 
-            ConnectionStabilizer.ConnectToMaster(email.text, appSettings);
+            // Already on the master server (e.g. back from a room), no new connection calls
+            // OnConnectedToMaster, so it runs here.
+            if (PhotonNetwork.NetworkClientState == ClientState.ConnectedToMasterServer)
+                OnConnectedToMaster();
+            else
+                ConnectionStabilizer.ConnectToMaster(email.text, appSettings);
 
             //Activate timer
             startTimer = true;
@@ -484,8 +492,8 @@ namespace MetaversePack.Runtime
                         continue;
                     }
                     canvasGr.blocksRaycasts = true;
-                    // Listeners are added, not replaced, so two actioned messages in a row both
-                    // run on click.
+                    // The previous action is replaced, so a click runs only the latest one.
+                    canvasGr.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
                     canvasGr.GetComponentInChildren<Button>().onClick.AddListener(() => buttonAction());
                     canvasGr.blocksRaycasts = buttonAction != null;
                 }
@@ -566,7 +574,7 @@ namespace MetaversePack.Runtime
             };
             var jsonMessage = JsonConvert.SerializeObject(_bodyMessage);
             // Put is used to attach the raw JSON body, and the method is then switched to POST.
-            var request = UnityWebRequest.Put("https://www.appserver.example/serverSettings.php", jsonMessage);
+            using var request = UnityWebRequest.Put("https://www.appserver.example/serverSettings.php", jsonMessage);
             request.method = "POST";
             request.SetRequestHeader("Authorization", APP_DATA_POST_TOKEN);
 
@@ -613,7 +621,7 @@ namespace MetaversePack.Runtime
                 {"prefix", ConnectionStabilizer.appPrefix }
             };
             var jsonMessage = JsonConvert.SerializeObject(_bodyMessage);
-            var request = UnityWebRequest.Put("https://www.appserver.example/connectionInfo.php/GetSedi", jsonMessage);
+            using var request = UnityWebRequest.Put("https://www.appserver.example/connectionInfo.php/GetSedi", jsonMessage);
             request.method = "POST";
             request.SetRequestHeader("Authorization", APP_DATA_POST_TOKEN);
 
@@ -674,7 +682,7 @@ namespace MetaversePack.Runtime
                 !(uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps))
                 return null;
             
-            UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(url);
+            using UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(url);
             uwr.SendWebRequest();
         
             while (!uwr.isDone)
@@ -697,7 +705,7 @@ namespace MetaversePack.Runtime
             // Sends the app prefix and version so the server can choose the notice or request an
             // update.
             string jsonToSend = JsonUtility.ToJson(new StartInfoMessageSendPayload() { prefix = ConnectionStabilizer.appPrefix, version = Application.version });
-            var request = UnityWebRequest.Put("https://appserver.example/getMessage.php", jsonToSend);
+            using var request = UnityWebRequest.Put("https://appserver.example/getMessage.php", jsonToSend);
             request.SetRequestHeader("Content-Type", "application/json");
             request.method = "POST";
             request.SendWebRequest();
