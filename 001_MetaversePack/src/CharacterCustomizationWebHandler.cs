@@ -44,9 +44,8 @@ public class CharacterCustomizationWebHandler : MonoBehaviour
         continueButton.interactable = false;
 
         var str = input.text;
-        // The pattern is unanchored, so it passes when at least one character is an uppercase
-        // letter or digit.
-        if (str.Length == 6 && Regex.IsMatch(str, @"[A-Z0-9]"))
+        // Every character must be an uppercase letter or a digit.
+        if (str.Length == 6 && Regex.IsMatch(str, @"^[A-Z0-9]+$"))
         {
             // The avatar is loaded only to check the code; on success the object is destroyed and
             // just the code is kept.

@@ -54,11 +54,16 @@ namespace MetaversePack.Runtime
 
             bool loading = false;
 
-            // Each failure starts a fresh call with the raised count. A "Not Found" message or the
-            // tenth failure switches to the default avatar; other errors retry the same URL.
+            // Each failure ends this call and starts a fresh one with the raised count. A "Not
+            // Found" message or the tenth failure switches to the default avatar; other errors
+            // retry the same URL. Once the default avatar fails from the tenth failure on, loading
+            // stops.
             EventHandler<FailureEventArgs> onFailure = delegate (object sender, FailureEventArgs args)
             {
                 failCount++;
+                loading = false;
+                if (useDefaultAvatar && failCount >= 10)
+                    return;
 
                 if(args.Message.Contains("Not Found") || failCount >= 10)//Se avatar non trovato si carica default
                 {
@@ -188,8 +193,11 @@ namespace MetaversePack.Runtime
             {
                 await Task.Yield();
             }
+            // A failed load ends here; onFailure has started any retry.
+            if (mainAvatar == null)
+                return;
 
-            AddLodGroup(lodConfigsRemote, mainAvatar, meshRenderersList);
+            AddLodGroup(!string.IsNullOrEmpty(remoteUrl) ? lodConfigsRemote : Application.platform == RuntimePlatform.Android ? lodConfigsLocalVR : lodConfigsLocal, mainAvatar, meshRenderersList);
             Debug.Log("Avatars Loaded! Gender->" + bodyType);
             if (onAvatarLoadedCallback != null)
                 onAvatarLoadedCallback(mainAvatar);
