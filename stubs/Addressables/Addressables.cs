@@ -130,6 +130,12 @@ namespace UnityEngine.AddressableAssets
             live.Remove(handle.op);
         }
 
+        /// <summary>Releases the handle's operation.</summary>
+        public static void Release(AsyncOperationHandle handle)
+        {
+            live.Remove(handle.op);
+        }
+
         private static Operation Track(Operation op)
         {
             live.Add(op);

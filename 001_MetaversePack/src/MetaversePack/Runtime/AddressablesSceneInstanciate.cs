@@ -30,11 +30,16 @@ namespace MetaversePack.Runtime
             while (!sceneOp.IsDone)
                 await System.Threading.Tasks.Task.Yield();
             sceneScriptAsset = sceneOp.Result;
+            // Destroyed while loading: OnDestroy has already run, so what was loaded since is
+            // released here.
+            if (!this)
+                OnDestroy();
             InGameMenu.OnLoadingPanelExit?.Invoke();
         }
 
         /// <summary>
-        /// Only the instances created in Start are released, and each only if it finished loading.
+        /// Only the instances created in Start are released; Start releases any that finish
+        /// loading after this.
         /// </summary>
         void OnDestroy() 
         {

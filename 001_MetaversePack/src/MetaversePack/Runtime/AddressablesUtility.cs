@@ -101,10 +101,12 @@ namespace MetaversePack.Runtime
             {
                 downloadInfo.Error = sizeAsyncOp.OperationException.ToString();
                 Debug.LogError(sizeAsyncOp.OperationException);
+                Addressables.Release(sizeAsyncOp);
                 return downloadInfo;
             }
 
             downloadInfo.DownloadSize = sizeAsyncOp.Result;
+            Addressables.Release(sizeAsyncOp);
 
             return downloadInfo;
         }
@@ -134,8 +136,8 @@ namespace MetaversePack.Runtime
                 }
             }
 
-            // The handle is not auto-released, so the caller must release the result, as
-            // StartDownload does.
+            // The handle is not auto-released: a failed download releases it here, otherwise the
+            // caller must release the result, as StartDownload does.
             AsyncOperationHandle downloadAsyncOp = Addressables.DownloadDependenciesAsync(key, false);
             while (!downloadAsyncOp.IsDone)
             {
@@ -161,6 +163,7 @@ namespace MetaversePack.Runtime
             if (downloadAsyncOp.Status == AsyncOperationStatus.Failed)
             {
                 result.Error = downloadAsyncOp.OperationException.ToString();
+                Addressables.Release(downloadAsyncOp);
                 return result;
             }
 
