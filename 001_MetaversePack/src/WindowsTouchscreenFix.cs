@@ -24,9 +24,9 @@ public class WindowsTouchscreenFix : MonoBehaviour
             {
                 ShowKeyboard();
             }
-            catch
+            catch (System.Exception e)
             {
-
+                UnityEngine.Debug.LogException(e);
             }
         }
     }
