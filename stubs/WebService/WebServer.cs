@@ -309,7 +309,7 @@ namespace WebService
             return false;
         }
 
-        /// <summary>OpenAI chat completions: the answer is the last user message's text; "[error]" fails with 500.</summary>
+        /// <summary>OpenAI chat completions: the answer is the last user message's text, cut to max_tokens words (finish "length"); "[error]" fails with 500.</summary>
         private Reply Chat(JObject json)
         {
             var user = (json["messages"] as JArray)?.LastOrDefault(m =>
@@ -326,6 +326,9 @@ namespace WebService
             string id = "chatcmpl-" + System.Threading.Interlocked.Increment(ref chatCount);
             long created = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             string model = (string)json["model"] ?? "gpt-4o-mini";
+            int maxTokens = (int?)json["max_tokens"] ?? 0;
+            string finishReason = maxTokens > 0 && Regex.Matches(content, @"\S+").Count > maxTokens ? "length" : "stop";
+            content = finishReason == "length" ? string.Concat(Regex.Matches(content, @"\s*\S+").Take(maxTokens)) : content;
             if ((bool?)json["stream"] == true)
             {
                 var sb = new StringBuilder();
@@ -342,7 +345,7 @@ namespace WebService
                 {
                     Chunk(new JObject { ["content"] = word.Value }, null);
                 }
-                Chunk(new JObject(), "stop");
+                Chunk(new JObject(), finishReason);
                 sb.Append("data: [DONE]\n\n");
                 return new Reply { Type = "text/event-stream", Body = Encoding.UTF8.GetBytes(sb.ToString()) };
             }
@@ -353,7 +356,7 @@ namespace WebService
                 ["id"] = id, ["object"] = "chat.completion", ["created"] = created, ["model"] = model,
                 ["choices"] = new JArray(new JObject
                 {
-                    ["index"] = 0, ["message"] = new JObject { ["role"] = "assistant", ["content"] = content }, ["finish_reason"] = "stop"
+                    ["index"] = 0, ["message"] = new JObject { ["role"] = "assistant", ["content"] = content }, ["finish_reason"] = finishReason
                 }),
                 ["usage"] = new JObject { ["prompt_tokens"] = prompt, ["completion_tokens"] = Words(content), ["total_tokens"] = prompt + Words(content) }
             });

@@ -81,9 +81,11 @@ namespace ChatGptNpc
         {
             try
             {
-                // StopCoroutine on a null enumerator before any question throws, and the catch
-                // turns that into a no-op; onResponseEnd then does not fire.
+                // Before any question the enumerator is null, so these calls throw and the catch
+                // turns that into a no-op; onResponseEnd then does not fire. A stopped coroutine
+                // never runs its finally, so disposing the enumerator runs it and ends the request.
                 StopCoroutine(sendWebRequest);
+                ((IDisposable)sendWebRequest).Dispose();
                 onResponseEnd?.Invoke();
             }
             catch (NullReferenceException)
@@ -115,9 +117,8 @@ namespace ChatGptNpc
 
         private PayloadPackage PreparePayload()
         {
-            // Returns the asset's own array; AddMessage builds a new array, so the asset is not
-            // changed, but the system message object is shared and its edits stay on the asset.
-            return new PayloadPackage("gpt-4o-mini", CurrentContextInfo.localPayload.messages, config);
+            // Copies the asset's messages, so the edits to the system message stay off the asset.
+            return new PayloadPackage("gpt-4o-mini", CurrentContextInfo.localPayload.messages.Select(message => new PayloadMessage(message.roleMessage, message.content)).ToArray(), config);
         }
 
         private IEnumerator SendWebRequest(string messageToSend, bool clearCache = false, string customPayloadUrl = null, string customSystemInfo = null)
@@ -144,7 +145,7 @@ namespace ChatGptNpc
                         break;
                     }
 
-                    UnityWebRequest payloadRequest = string.IsNullOrEmpty(customPayloadUrl) ? UnityWebRequest.Get(CurrentContextInfo.urlPayload) : UnityWebRequest.Get(customPayloadUrl);
+                    using UnityWebRequest payloadRequest = string.IsNullOrEmpty(customPayloadUrl) ? UnityWebRequest.Get(CurrentContextInfo.urlPayload) : UnityWebRequest.Get(customPayloadUrl);
                     yield return payloadRequest.Send();
 
                     if (payloadRequest.result == UnityWebRequest.Result.Success)
@@ -192,8 +193,7 @@ namespace ChatGptNpc
                 #endregion
             }
             
-            // The history limit counts every message, so a low limit can remove the system
-            // message.
+            // The history limit counts every message, the system message included.
             currentPackage.AddMessage(new PayloadMessage(PayloadMessage.RoleType.user, messageToSend), CurrentContextInfo.maxPayloadMessageHistory);
             jsonPackage = JsonConvert.SerializeObject(currentPackage, new JsonSerializerSettings
             {
@@ -237,9 +237,10 @@ namespace ChatGptNpc
                             {
                                 chunkCompleteResponse = JsonConvert.DeserializeObject<ChatGptResponse>(data[i]);
                                 // A null parse or a chunk with no finish_reason falls to the next
-                                // line; a chunk that cannot be read throws, is skipped, and leaves
-                                // i unchanged.
-                                if (chunkCompleteResponse != null && chunkCompleteResponse.choices[0].finish_reason == "stop")
+                                // line; a chunk that cannot be read (yet) throws and leaves i
+                                // unchanged, and the response is read again on the next frame. Any
+                                // finish reason (stop, length...) ends the reply.
+                                if (chunkCompleteResponse != null && chunkCompleteResponse.choices[0].finish_reason != null)
                                 {
                                     chunkCompleted = true;
                                     break;
@@ -251,6 +252,7 @@ namespace ChatGptNpc
                             }
                             catch (Exception)
                             {
+                                break;
                             }
                             yield return null;
                         }
@@ -269,6 +271,8 @@ namespace ChatGptNpc
                         var action = CurrentContextInfo.ResponseActions.FirstOrDefault(responseAction => responseAction.keyword == botReply);
                         action?.eventAction?.Invoke();
                     }
+                    // The last chunk may be read before the request has finished.
+                    yield return sendRequest;
                 }
                 else
                 {
@@ -365,12 +369,13 @@ namespace ChatGptNpc
         public void AddMessage(PayloadMessage message, int maxMessageHistory = Int32.MaxValue)
         {
             // Keeps the newest maxMessageHistory messages: with 5 messages and a limit of 4, the
-            // first one is removed.
+            // first one is removed, or the second when the first is the system message.
             var list = this.messages.ToList();
             list.Add(message);
             if (list.Count > maxMessageHistory)
             {
-                list.RemoveRange(0, list.Count - maxMessageHistory);
+                int first = list[0].roleMessage == PayloadMessage.RoleType.system ? 1 : 0;
+                list.RemoveRange(first, list.Count - maxMessageHistory);
             }
             messages = list.ToArray();
         }
