@@ -1,9 +1,11 @@
 // Stand-in for Frostweep's Google Cloud Text-To-Speech: synthesis returns, on the next frame,
-// LINEAR16 WAV audio (base64) whose length follows the text (0.06 s a character at rate 1).
+// LINEAR16 WAV audio (base64) whose length follows the text (0.06 s a character at rate 1);
+// SSML is read as XML, so malformed markup fails.
 using System;
 using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Linq;
 using FrostweepGames.Plugins.GoogleCloud.TextToSpeech.Enumerators;
 using StandIns;
 using UnityEngine;
@@ -92,11 +94,19 @@ namespace FrostweepGames.Plugins.GoogleCloud.TextToSpeech
             }
         }
 
-        /// <summary>Synthesizes content (SSML tags are not spoken); the result is raised next frame. Returns the request id.</summary>
+        /// <summary>Synthesizes content (SSML tags are not spoken, malformed SSML fails); the result is raised next frame. Returns the request id.</summary>
         public long Synthesize(string content, VoiceConfig voice, bool ssml = false, double pitch = 0, double speakingRate = 1, int sampleRateHertz = 0)
         {
             long id = ++lastRequestId;
-            string spoken = ssml ? Regex.Replace(content ?? "", "<[^>]*>", "") : content ?? "";
+            string spoken = content ?? "";
+            try
+            {
+                spoken = ssml ? XElement.Parse(spoken).Value : spoken;
+            }
+            catch (XmlException)
+            {
+                spoken = "";
+            }
             PluginFrames.Next(() =>
             {
                 if (this == null)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Security;
 using System.Text.RegularExpressions;
 using FrostweepGames.Plugins.GoogleCloud.StreamingSpeechRecognition;
 using FrostweepGames.Plugins.GoogleCloud.TextToSpeech;
@@ -14,7 +15,7 @@ namespace ChatGptNpc
 {
     /// <summary>
     /// Runs after default-order scripts so the singletons read in OnEnable have had their Awake;
-    /// the required handler component is this object's own, but Instance may point to another one.
+    /// the required handler component is this object's own, and it is the one used.
     /// </summary>
     [RequireComponent(typeof(ChatGptHandler)), DefaultExecutionOrder(100)]
     public class ChatBotNpc : MonoBehaviour
@@ -58,6 +59,10 @@ namespace ChatGptNpc
         private IEnumerator playSpeechQueue;
 
         private bool sendingSpeechRequest;
+        /// <summary>
+        /// Id of the synthesis this NPC awaits; results of other requests are not played.
+        /// </summary>
+        private long speechRequestId;
         
         /// <summary>
         /// Index into totalText where the next unqueued phrase starts; it must return to zero
@@ -118,7 +123,7 @@ namespace ChatGptNpc
         protected virtual void OnEnable()
         {
             speechRecognition = GCStreamingSpeechRecognition.Instance;
-            chatGptHandler = ChatGptHandler.Instance;
+            chatGptHandler = GetComponent<ChatGptHandler>();
             textToSpeech = GCTextToSpeech.Instance;
             
             speechRecognition.StreamingRecognitionStartedEvent += SpeechRecognitionStarted;
@@ -131,9 +136,8 @@ namespace ChatGptNpc
             chatGptHandler.onResponseError += GetChatGptError;
 
             textToSpeech.SynthesizeSuccessEvent += GetVoiceResult;
-            // A failed synthesis leaves sendingSpeechRequest true, so the queue stops feeding text
-            // until a later success clears it.
-            textToSpeech.SynthesizeFailedEvent += (s, l) => { };
+            // A failed synthesis clears sendingSpeechRequest, so the queue goes on with the next phrase.
+            textToSpeech.SynthesizeFailedEvent += (s, l) => { if (l == speechRequestId) sendingSpeechRequest = false; };
         }
 
         protected virtual void OnDisable()
@@ -319,11 +323,11 @@ namespace ChatGptNpc
         private void Synthesize(string text)
         {
             // "its" is read letter by letter; the match ignores case and word borders, so it also
-            // fires inside longer words.
-            text = $"<speak>{Regex.Replace(text,"its", "<say-as interpret-as=\"verbatim\">its</say-as>", RegexOptions.IgnoreCase)}</speak>";
+            // fires inside longer words. The text is escaped first, so & < > stay text in the markup.
+            text = $"<speak>{Regex.Replace(SecurityElement.Escape(text),"its", "<say-as interpret-as=\"verbatim\">its</say-as>", RegexOptions.IgnoreCase)}</speak>";
             sendingSpeechRequest = true;
             
-            textToSpeech.Synthesize(text, new FrostweepGames.Plugins.GoogleCloud.TextToSpeech.VoiceConfig()
+            speechRequestId = textToSpeech.Synthesize(text, new FrostweepGames.Plugins.GoogleCloud.TextToSpeech.VoiceConfig()
             {
                 gender = currentVoice.ssmlGender,
                 languageCode = currentVoice.languageCodes[0],
@@ -335,6 +339,8 @@ namespace ChatGptNpc
         {
             // Sets the flag false only after the clip starts, so isPlaying keeps the loop from
             // sending the next phrase too soon.
+            if (requestId != speechRequestId)
+                return;
             speechAudioSource.clip = textToSpeech.GetAudioClipFromBase64(response.audioContent, AudioEncoding.LINEAR16);
             speechAudioSource.Play();
             sendingSpeechRequest = false;
@@ -381,10 +387,13 @@ namespace ChatGptNpc
             chatGptHandler.StopAnswer();
             speechQueue?.Clear();
             speechAudioSource.Stop();
+            // A synthesis still pending is dropped when its clip arrives.
+            speechRequestId = 0;
+            sendingSpeechRequest = false;
             
             firstAudioPlayed = false;
             tokenCounter = 0;
-            totalText.text = null;
+            totalText.text = "";
             lastPhraseIndex = 0;
         }
         #endregion
