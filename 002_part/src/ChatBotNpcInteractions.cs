@@ -90,6 +90,11 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
     private bool animationLoading;
 
     private IEnumerator followTargetCoroutine;
+
+    /// <summary>
+    /// Whether the local player is inside the trigger, so closing the menu re-arms the input only there.
+    /// </summary>
+    private bool playerInTrigger;
     
     bool quizModeActive;
 
@@ -171,6 +176,10 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
 
         SpeechQueueEmpty += OnSpeechQueueEmpty;
 
+        // OnDisable dropped the close input; an open menu gets it back.
+        if (menuOpen)
+            InteractionManager.CloseActiveInteraction += OpenBotMenu;
+
         // Handlers are attached only to action keys the context already defines. OnDisable removes
         // the same method groups under the same checks, so the two must stay symmetric.
         if (quizModeEnabled)
@@ -213,6 +222,11 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
 
         SpeechQueueEmpty -= OnSpeechQueueEmpty;
 
+        // The static inputs must not call a disabled or destroyed NPC; a trigger enter re-arms them.
+        InteractionManager.ActivateInteraction -= OpenBotMenu;
+        InteractionManager.CloseActiveInteraction -= OpenBotMenu;
+        playerInTrigger = false;
+
         if (quizModeEnabled)
         {
             if (chatModeContextInfo.ResponseActionExists("[quiz]"))
@@ -240,7 +254,7 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
 
     /// <summary>
     /// Only the local player's own avatar shows the hint and subscribes to the interaction input.
-    /// Each enter adds one subscription and the matching exit removes one.
+    /// Each enter with the menu closed adds one subscription and the matching exit removes one.
     /// </summary>
     void OnTriggerEnter(Collider other)     // Solo PC o non VR
     {
@@ -251,7 +265,9 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
             {
                 // se è il nostro giocatore, azioniamo il nostro menu di domanda
                 FadeCanvasGroup(hintButtonCG, 1f, 0.2f, this);
-                InteractionManager.ActivateInteraction += OpenBotMenu;
+                playerInTrigger = true;
+                if (!menuOpen)
+                    InteractionManager.ActivateInteraction += OpenBotMenu;
             }
         }
     }
@@ -277,6 +293,7 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
             {
                 // se è il nostro giocatore, annulliamo il nostro menu di domanda
                 FadeCanvasGroup(hintButtonCG, 0f, 0.2f, this);
+                playerInTrigger = false;
                 InteractionManager.ActivateInteraction -= OpenBotMenu;
             }
         }
@@ -527,7 +544,10 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
 
         chatGptHandler.SendQuestion("[tour-start]", false, null, null);
 
-        // FollowTarget's destinations are ignored until UnlockMovement below sets canMove.
+        // FollowTarget's destinations are ignored until UnlockMovement below sets canMove. A tour
+        // started again (after a quiz) replaces the earlier follow loop.
+        if (followTargetCoroutine != null)
+            StopCoroutine(followTargetCoroutine);
         followTargetCoroutine = FollowTarget(Player.localPlayerInstance.transform);
         StartCoroutine(followTargetCoroutine);
 
@@ -628,7 +648,8 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
             Player_ZallaTra.localPlayerInstance.forceMicMuteState = false;
 
             // Sottoscriviamo il listener e de-sottoscriviamo i pulsanti
-            InteractionManager.ActivateInteraction += OpenBotMenu;
+            if (playerInTrigger)
+                InteractionManager.ActivateInteraction += OpenBotMenu;
 
             try
             {
