@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using ChatGptNpc;
 using Example;
 using MetaversePack.Runtime;
@@ -13,6 +14,9 @@ namespace Tests
         ChatBotNpcInteractions npc;
 
         bool Loading => ConsolePlayer.Find("GuidePanel/Loading").GetComponent<Animator>().TriggerHistory.LastOrDefault() == "StartAnim";
+
+        PayloadPackage Package => (PayloadPackage)typeof(ChatGptHandler).GetField("currentPackage", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(npc.GetComponent<ChatGptHandler>());
 
         static float Alpha(string path) => ConsolePlayer.Find(path).GetComponent<CanvasGroup>().alpha;
 
@@ -64,9 +68,7 @@ namespace Tests
 
             Do("goto Biblioteca");
             Assert.True(Until(() => Lines().Contains("Sofia: [room]") && Vector3.Distance(agent.position, me.position) < 0.1f, 60));
-            var package = (PayloadPackage)typeof(ChatGptHandler).GetField("currentPackage", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(npc.GetComponent<ChatGptHandler>());
-            Assert.Contains("La biblioteca raccoglie i libri", package.messages[0].content);
+            Assert.Contains("La biblioteca raccoglie i libri", Package.messages[0].content);
 
             Do("key e");
             Assert.Equal(1, Alpha("GuidePanel"));
@@ -78,6 +80,9 @@ namespace Tests
         [Fact]
         public void KeywordRepliesSwitchMode()
         {
+            // The local payload, with replies cut at three words.
+            Resources.Load<ChatGptContextInfo>("DefaultContext").urlPayload = null;
+            Resources.Load<ChatGptConfig>("ChatBotConfig").maxTokens = 3;
             OpenGuide();
             var handler = npc.GetComponent<ChatGptHandler>();
             Ask("[quiz]");
@@ -87,6 +92,10 @@ namespace Tests
             Ask("[stop]");
             Assert.Equal("DefaultContext", handler.CurrentContextInfo.name);
             Assert.Equal(new[] { "Sofia: [start]" }, Lines());
+            Assert.Single(Regex.Matches(Package.messages[0].content, "Se l'utente chiede un quiz"));
+
+            Ask("Dove si trova la biblioteca?");
+            Assert.Equal("Sofia: Dove si trova", Lines().Last());
         }
 
         [Fact]
@@ -95,10 +104,15 @@ namespace Tests
             // The payload URL fails, so the local payload with the config's stream=false is used.
             Resources.Load<ChatGptConfig>("ChatBotConfig").stream = false;
             Resources.Load<ChatGptContextInfo>("DefaultContext").urlPayload = "http://127.0.0.1/files/chatgpt/missing.json";
+            Resources.Load<ChatGptContextInfo>("DefaultContext").maxPayloadMessageHistory = 4;
             OpenGuide();
             Ask("Dove si trova la biblioteca?");
             Assert.Equal("Sofia: Dove si trova la biblioteca?", Lines().Last());
-            Assert.True(Until(() => npc.GetComponent<AudioSource>().isPlaying));
+            Assert.Equal(PayloadMessage.RoleType.system, Package.messages[0].roleMessage);
+            var voice = npc.GetComponent<AudioSource>();
+            Assert.True(Until(() => voice.isPlaying));
+            Ask("Ricerca & sviluppo");
+            Assert.True(Until(() => voice.isPlaying));
 
             string error = null;
             npc.GetComponent<ChatGptHandler>().onResponseError += e => error = e;
@@ -106,6 +120,19 @@ namespace Tests
             Assert.Contains("server_error", error);
             Do("click Record");
             Assert.True(ConsolePlayer.Find("StopRecord").activeInHierarchy);
+        }
+
+        [Fact]
+        public void ClosingTheGuide_DropsThePendingVoice_AndLeavesTheKeyOutsideItsArea()
+        {
+            OpenGuide();
+            Do("click Record", "say Dove si trova la biblioteca?");
+            Assert.True(Until(() => (bool)typeof(ChatBotNpc).GetField("sendingSpeechRequest", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(npc)));
+            Do("key escape", "wait 1");
+            Assert.False(npc.GetComponent<AudioSource>().isPlaying);
+
+            Do("key e", "goto PlayerSpawner", "key escape", "key e");
+            Assert.Equal(0, Alpha("GuidePanel"));
         }
     }
 }
