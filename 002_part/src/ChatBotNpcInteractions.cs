@@ -444,8 +444,8 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
         botReplyStarted = false;
 
         // A reply whose whole text is a response action key of the current context is removed from
-        // the panel.
-        if (chatGptHandler.CurrentContextInfo.ResponseActionExists(chatLine.GetTextContent().TrimEnd('\n')))
+        // the panel; a failed first request has no line yet.
+        if (chatLine && chatGptHandler.CurrentContextInfo.ResponseActionExists(chatLine.GetTextContent().TrimEnd('\n')))
         {
             Destroy(chatLine.gameObject);
         }
