@@ -37,6 +37,23 @@ namespace Tests
 
         protected static bool Until(Func<bool> condition, float seconds = 10) => Engine.RunUntil(condition, seconds);
 
+        /// <summary>What the app printed (log, web and rpc lines) while the action ran.</summary>
+        protected static string Printed(Action action)
+        {
+            var stdout = System.Console.Out;
+            var printed = new StringWriter();
+            System.Console.SetOut(printed);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Console.SetOut(stdout);
+            }
+            return printed.ToString();
+        }
+
         public void Dispose()
         {
             Host.Stop();

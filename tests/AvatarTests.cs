@@ -35,12 +35,8 @@ namespace Tests
             // avatar once, and loading stops.
             Do("remote prop Luigi AvatarURL https://models.readyplayer.me/LUIGI1.glb");
             Host.Web.Stop();
-            var stdout = System.Console.Out;
-            var log = new System.IO.StringWriter();
-            System.Console.SetOut(log);
-            Do("remote join Luigi", "wait 5");
-            System.Console.SetOut(stdout);
-            Assert.Equal(11, System.Text.RegularExpressions.Regex.Matches(log.ToString(), "Avatar load failed").Count);
+            string log = Printed(() => Do("remote join Luigi", "wait 5"));
+            Assert.Equal(11, System.Text.RegularExpressions.Regex.Matches(log, "Avatar load failed").Count);
         }
 
         [Fact]

@@ -106,24 +106,17 @@ namespace Tests
         public void PropFallingThroughTriggersRaisesNoErrors()
         {
             EnterHub();
-            var log = new System.IO.StringWriter();
-            var stdout = System.Console.Out;
-            System.Console.SetOut(log);
-            try
+            // A body with no network view, as a falling prop, through an infobox, a portal and out of the map.
+            var prop = new GameObject("Prop").AddComponent<CharacterController>();
+            string log = Printed(() =>
             {
-                // A body with no network view, as a falling prop, through an infobox, a portal and out of the map.
-                var prop = new GameObject("Prop").AddComponent<CharacterController>();
                 foreach (var place in new[] { "InfoboxHub", "PortalVenue_Museo", "OutOfMap" })
                 {
                     prop.transform.position = ConsolePlayer.Find(place).transform.position;
                     Do("wait 0.1");
                 }
-            }
-            finally
-            {
-                System.Console.SetOut(stdout);
-            }
-            Assert.DoesNotContain("error:", log.ToString());
+            });
+            Assert.DoesNotContain("error:", log);
         }
     }
 }

@@ -77,12 +77,8 @@ namespace Tests
             // The popup takes the user back to the last room, on wifi without asking, fetching the
             // settings once.
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            var stdout = System.Console.Out;
-            var wire = new System.IO.StringWriter();
-            System.Console.SetOut(wire);
-            Do("click ErrorPopup", "wait 2");
-            System.Console.SetOut(stdout);
-            Assert.Single(System.Text.RegularExpressions.Regex.Matches(wire.ToString(), "POST /serverSettings.php"));
+            string wire = Printed(() => Do("click ErrorPopup", "wait 2"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(wire, "POST /serverSettings.php"));
             Assert.True(Until(() => SceneManager.GetActiveScene().name == "HubWorld" && GameObject.Find("MainPlayer") != null));
         }
 
