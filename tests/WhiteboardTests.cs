@@ -122,6 +122,23 @@ namespace Tests
             Assert.Equal("Main Camera", Camera.main.name);
         }
 
+        [Fact]
+        public void PropFallingThroughClassroomTriggersRaisesNoErrors()
+        {
+            EnterClassroom();
+            // A body with no network view, as a falling prop, through the board, the projector and the stairs.
+            var prop = new GameObject("Prop").AddComponent<CharacterController>();
+            string log = Printed(() =>
+            {
+                foreach (var place in new[] { "Whiteboard", "Projector", "Stairs" })
+                {
+                    prop.transform.position = ConsolePlayer.Find(place).transform.position;
+                    Do("wait 0.1");
+                }
+            });
+            Assert.DoesNotContain("error:", log);
+        }
+
         static string Background() =>
             ConsolePlayer.Find("ProjectorScreen").GetComponent<MeshRenderer>().material.GetTexture("_BackGround_Texture").name;
 

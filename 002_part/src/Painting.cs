@@ -100,7 +100,7 @@ public class Painting : MonoBehaviour
 
         // Reacts only to the local player's own collider, so remote avatars don't show the hint or
         // toggle drawing. Colliders without a PhotonView are ignored.
-        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
+        if (other.GetComponent<PhotonView>()?.IsMine == true)
         {
             if (hintButtonCG)
             {
@@ -111,7 +111,7 @@ public class Painting : MonoBehaviour
     }
     private void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
+        if (other.GetComponent<PhotonView>()?.IsMine == true)
         {
             if (hintButtonCG)
             {

@@ -55,7 +55,7 @@ public class ProjectorBGSwitch : MonoBehaviour
     protected virtual void OnTriggerEnter(Collider other)
     {
         // Only the local player's own avatar reacts; colliders without a PhotonView are ignored.
-        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
+        if (other.GetComponent<PhotonView>()?.IsMine == true)
         {
             if (hintButtonCG)
             {
@@ -68,7 +68,7 @@ public class ProjectorBGSwitch : MonoBehaviour
 
     protected void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>() is PhotonView view && view.IsMine)
+        if (other.GetComponent<PhotonView>()?.IsMine == true)
         {
             if (hintButtonCG)
             {

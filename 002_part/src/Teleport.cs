@@ -13,9 +13,9 @@ public class Teleport : MonoBehaviour
 
     protected virtual void OnTriggerEnter(Collider other)
     {
-        // Colliders entering here must carry a PhotonView; only the local player's avatar gets the
-        // hint and the interaction.
-        if (other.GetComponent<PhotonView>().IsMine)
+        // Only the local player's avatar gets the hint and the interaction; colliders without a
+        // PhotonView are ignored.
+        if (other.GetComponent<PhotonView>()?.IsMine == true)
         {
             InteractionManager.interactionText.text = "Premi il tasto d'interazione per usare le scale";
             InteractionManager.ShowHintBar();
@@ -29,7 +29,7 @@ public class Teleport : MonoBehaviour
     /// <param name="other">GameObject con el que hizo contacto</param>
     protected virtual void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<PhotonView>().IsMine)
+        if (other.GetComponent<PhotonView>()?.IsMine == true)
         {
             InteractionManager.HideHintBar();
             InteractionManager.ActivateInteraction -= BeginTeleport;
