@@ -24,14 +24,20 @@ namespace MetaversePack.Runtime
             while (!sceneOp.IsDone)
                 await System.Threading.Tasks.Task.Yield();
             sceneAsset = sceneOp.Result;
+            // Destroyed while loading (the room was left): OnDestroy has already run, so what
+            // finished since is released here and nothing more is loaded.
+            if (!this)
+            {
+                OnDestroy();
+                return;
+            }
             // The script assets are instantiated only after the scene content, so they can find
             // what it spawned.
             sceneOp = Addressables.InstantiateAsync(PhotonNetwork.CurrentRoom.Name + " ScriptAssets Runtime", null, false, true);
             while (!sceneOp.IsDone)
                 await System.Threading.Tasks.Task.Yield();
             sceneScriptAsset = sceneOp.Result;
-            // Destroyed while loading: OnDestroy has already run, so what was loaded since is
-            // released here.
+            // The same while the script assets were loading.
             if (!this)
                 OnDestroy();
             InGameMenu.OnLoadingPanelExit?.Invoke();
