@@ -54,6 +54,20 @@ namespace Tests
             return printed.ToString();
         }
 
+        /// <summary>What the app printed while a body with no network view, as a falling prop, passed through these objects.</summary>
+        protected string PropThrough(params string[] places)
+        {
+            var prop = new GameObject("Prop").AddComponent<CharacterController>();
+            return Printed(() =>
+            {
+                foreach (var place in places)
+                {
+                    prop.transform.position = ConsolePlayer.Find(place).transform.position;
+                    Do("wait 0.1");
+                }
+            });
+        }
+
         public void Dispose()
         {
             Host.Stop();

@@ -106,17 +106,8 @@ namespace Tests
         public void PropFallingThroughTriggersRaisesNoErrors()
         {
             EnterHub();
-            // A body with no network view, as a falling prop, through an infobox, a portal and out of the map.
-            var prop = new GameObject("Prop").AddComponent<CharacterController>();
-            string log = Printed(() =>
-            {
-                foreach (var place in new[] { "InfoboxHub", "PortalVenue_Museo", "OutOfMap" })
-                {
-                    prop.transform.position = ConsolePlayer.Find(place).transform.position;
-                    Do("wait 0.1");
-                }
-            });
-            Assert.DoesNotContain("error:", log);
+            // Through an infobox, a portal and out of the map.
+            Assert.DoesNotContain("error:", PropThrough("InfoboxHub", "PortalVenue_Museo", "OutOfMap"));
         }
     }
 }

@@ -126,17 +126,8 @@ namespace Tests
         public void PropFallingThroughClassroomTriggersRaisesNoErrors()
         {
             EnterClassroom();
-            // A body with no network view, as a falling prop, through the board, the projector and the stairs.
-            var prop = new GameObject("Prop").AddComponent<CharacterController>();
-            string log = Printed(() =>
-            {
-                foreach (var place in new[] { "Whiteboard", "Projector", "Stairs" })
-                {
-                    prop.transform.position = ConsolePlayer.Find(place).transform.position;
-                    Do("wait 0.1");
-                }
-            });
-            Assert.DoesNotContain("error:", log);
+            // Through the board, the projector and the stairs.
+            Assert.DoesNotContain("error:", PropThrough("Whiteboard", "Projector", "Stairs"));
         }
 
         static string Background() =>
