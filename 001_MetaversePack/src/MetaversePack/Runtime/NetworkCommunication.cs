@@ -229,11 +229,11 @@ namespace MetaversePack.Runtime
             // for players who join later.
             photonView.RpcSecure("ReceiveForceMuteUnmute", RpcTarget.Others, true, state);
 
-            var temp = new Dictionary<string, bool>()
+            var ownerMuteLock = new Dictionary<string, bool>()
             {
                 {photonView.Owner.UserId, state}
             };
-            SetRoomMuteLockPlayers(temp);
+            SetRoomMuteLockPlayers(ownerMuteLock);
         }
 
         /// <summary>
