@@ -29,8 +29,7 @@ namespace MetaversePack.Runtime
         protected virtual void Awake()
         {
             //instanzio il giocatore
-            Vector3 pos = transform.position;
-            playerObj = PhotonNetwork.Instantiate(playerPrefabPrefix + " Me", pos, transform.rotation, 0);
+            playerObj = PhotonNetwork.Instantiate(playerPrefabPrefix + " Me", transform.position, transform.rotation, 0);
             player = playerObj.GetComponentInChildren<Player>();
 
             if(Camera.main == null)
