@@ -134,12 +134,11 @@ namespace MetaversePack.Runtime
             // Restores the pattern containing %p before each download, because DownloadBundle
             // reads the current text as its template and overwrites it while progressing.
             downloadProgressionText.text = downloadPercentageText;
-            var downloading =
-                AddressablesUtility.DownloadBundle(ConnectionStabilizer.activeSceneName, downloadProgressionText,
-                    downloadProgressionSlider);
             // This is an async void method, so any exception thrown here cannot be observed by the
             // button that triggered it.
-            AddressablesDownloadResult result = await downloading;
+            AddressablesDownloadResult result =
+                await AddressablesUtility.DownloadBundle(ConnectionStabilizer.activeSceneName, downloadProgressionText,
+                    downloadProgressionSlider);
             // The handle result is released whether or not the download failed; it only keeps the
             // content pinned while the download runs.
             Addressables.Release(result.Result);
