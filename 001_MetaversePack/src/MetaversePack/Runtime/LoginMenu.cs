@@ -473,14 +473,14 @@ namespace MetaversePack.Runtime
             // call order.
             yield return new WaitForEndOfFrame();
 
-            foreach (var err in errorText)
+            foreach (var label in errorText)
             {
-                err.text = error;
+                label.text = error;
                 try
                 {
                     // Labels without a parent CanvasGroup or child Button throw here; the empty
                     // catch skips them so the other labels still update.
-                    var canvasGr = err.GetComponentInParent<CanvasGroup>();
+                    var canvasGr = label.GetComponentInParent<CanvasGroup>();
                     canvasGr.alpha = string.IsNullOrEmpty(error) ? 0 : 1;
 
                     if (buttonAction == null)
