@@ -189,10 +189,10 @@ namespace MetaversePack.Runtime
             }
 
             microphoneList.AddOptions(microphoneData);
-            if (PlayerPrefs.HasKey("MicDeviceName"))
+            if (PlayerPrefs.HasKey(VoiceManager.PLAYER_PREFS_MIC_DEVICE))
             {
                 int index = microphoneList.options.FindIndex((data) => 
-                    data.text == PlayerPrefs.GetString("MicDeviceName"));
+                    data.text == PlayerPrefs.GetString(VoiceManager.PLAYER_PREFS_MIC_DEVICE));
 
                 if (index != -1)
                 {
