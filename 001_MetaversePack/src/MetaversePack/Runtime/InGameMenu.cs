@@ -161,8 +161,7 @@ namespace MetaversePack.Runtime
         {
             // Size the panels once for the starting screen, then poll for later changes.
             UpdateSizeComponent(new Vector2(Screen.width, Screen.height));
-            var coroutine = CheckScreenResolutionForChange();
-            StartCoroutine(coroutine);
+            StartCoroutine(CheckScreenResolutionForChange());
 
             UpdateMicrophoneList();
 
