@@ -25,7 +25,7 @@ namespace MetaversePack.Runtime
         private float timerSend;
         private float timer = 0.07f;
         private float clock;
-        private Vector3 magnitude;
+        private Vector3 velocity;
 
         private float movement;
 
@@ -62,14 +62,14 @@ namespace MetaversePack.Runtime
             // 24 scales it into the range the Movement parameter expects.
             if (clock > timer)
             {
-                magnitude = (transform.position - lastPosition) / 0.015f;
-                movement = magnitude.magnitude / 24;
+                velocity = (transform.position - lastPosition) / 0.015f;
+                movement = velocity.magnitude / 24;
                 lastPosition = transform.position;
                 clock = 0;
             }
             else
             {
-                movement = magnitude.magnitude / 24;
+                movement = velocity.magnitude / 24;
             }
         }
 
@@ -78,8 +78,8 @@ namespace MetaversePack.Runtime
             if (!cameraTrans || !animatorTrans)
                 return;
 
-            float velZ = animatorTrans.InverseTransformDirection(Vector3.Project(magnitude, animatorTrans.forward)).z;
-            float velX = animatorTrans.InverseTransformDirection(Vector3.Project(magnitude, animatorTrans.right)).x;
+            float velZ = animatorTrans.InverseTransformDirection(Vector3.Project(velocity, animatorTrans.forward)).z;
+            float velX = animatorTrans.InverseTransformDirection(Vector3.Project(velocity, animatorTrans.right)).x;
             // Remote avatars blend 7.5% toward the new speed on each step, which smooths the jumpy
             // positions that arrive over the network. The parameters hold half the speed, so they
             // are doubled back before blending.
