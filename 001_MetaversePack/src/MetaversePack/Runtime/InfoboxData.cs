@@ -55,7 +55,7 @@ namespace MetaversePack.Runtime {
                     // throws, and the catch keeps the online text without images.
                     if (!onlyText && textLink.imagesUrls.Length > 0) {
                         Sprite[] availableSprites =
-                            await GetImagestFromInfoboxDataLink(textLink.imagesUrls);
+                            await GetImagesFromInfoboxDataLink(textLink.imagesUrls);
 
                         foreach (Sprite sprite in availableSprites) {
                             infoContent.images.Add(sprite);
@@ -100,7 +100,7 @@ namespace MetaversePack.Runtime {
             
         }
         
-        private async Task<Sprite[]> GetImagestFromInfoboxDataLink(string[] urls) {
+        private async Task<Sprite[]> GetImagesFromInfoboxDataLink(string[] urls) {
             List<Sprite> sprites = new List<Sprite>();
 
             foreach (string url in urls) {
