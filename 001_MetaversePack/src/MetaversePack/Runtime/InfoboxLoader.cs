@@ -119,16 +119,16 @@ namespace MetaversePack.Runtime
             }
 
             // The fields are blanked above so old text does not show while this await is pending.
-            InfoboxDataInfoContent resul = await infoboxData.GetDescriptionData(false);
-            description.text = resul.description;
-            title.text = resul.title;
-            if (resul.images.Count > 0)
+            InfoboxDataInfoContent content = await infoboxData.GetDescriptionData(false);
+            description.text = content.description;
+            title.text = content.title;
+            if (content.images.Count > 0)
             {
-                foreach (Sprite sp in resul.images)
+                foreach (Sprite sprite in content.images)
                 {
                     // The same prefab is edited and then added for each sprite, so each panel gets
                     // the sprite set just before its AddToBack.
-                    imagePrefab.transform.GetChild(0).gameObject.GetComponent<Image>().sprite = sp;
+                    imagePrefab.transform.GetChild(0).gameObject.GetComponent<Image>().sprite = sprite;
                     scrollPanel.AddToBack(imagePrefab);
                 }
             }
