@@ -35,16 +35,16 @@ public class ChatGptContextInfo : ScriptableObject
     /// </summary>
     public void AddResponseAction(string keyword, UnityAction action)
     {
-        var action2Remove = ResponseActions.FirstOrDefault(responseAction => responseAction.keyword == keyword);
-        if (action2Remove != null)
+        var entry = ResponseActions.FirstOrDefault(responseAction => responseAction.keyword == keyword);
+        if (entry != null)
         {
-            action2Remove.eventAction.AddListener(action);
+            entry.eventAction.AddListener(action);
         }
         else
         {
-            action2Remove = new ChatGptResponseAction(keyword, new UnityEvent());
-            action2Remove.eventAction.AddListener(action);
-            ResponseActions.Add(action2Remove);
+            entry = new ChatGptResponseAction(keyword, new UnityEvent());
+            entry.eventAction.AddListener(action);
+            ResponseActions.Add(entry);
         }
     }
 
