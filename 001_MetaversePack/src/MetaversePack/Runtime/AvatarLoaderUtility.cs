@@ -49,7 +49,6 @@ namespace MetaversePack.Runtime
 
             SkinnedMeshRenderer mainMeshRenderer = null;
 
-            const string LOD_MESH_SUFFIX = "_LOD";
             List<SkinnedMeshRenderer> meshRenderersList = new List<SkinnedMeshRenderer>();
 
             bool loading = false;
