@@ -26,11 +26,11 @@ namespace MetaversePack.Runtime
         {
             // Needs an AvatarLoaderConfig asset with this name in a Resources folder; any other
             // type gives null from the cast.
-            var Loader_Config = Resources.Load("AvatarLoaderConfig") as AvatarLoaderConfig;
+            var loaderConfig = Resources.Load("AvatarLoaderConfig") as AvatarLoaderConfig;
 
-            lodConfigsLocal = Loader_Config.localConfigs;
-            lodConfigsRemote = Loader_Config.remoteConfigs;
-            lodConfigsLocalVR = Loader_Config.vrLocalConfigs;
+            lodConfigsLocal = loaderConfig.localConfigs;
+            lodConfigsRemote = loaderConfig.remoteConfigs;
+            lodConfigsLocalVR = loaderConfig.vrLocalConfigs;
         }
 
         private static AvatarConfig[] lodConfigsLocal;
@@ -125,8 +125,8 @@ namespace MetaversePack.Runtime
 
                     args.Avatar.transform.position = templateAvatar.transform.position;
                     args.Avatar.transform.rotation = templateAvatar.transform.rotation;
-                    GameObject LOD_Renderer_avatar = new GameObject("Renderer_Avatar" + string.Format("{0}{1}", LOD_MESH_SUFFIX, lodLevel));
-                    SkinnedMeshRenderer skinnedMesh = CopyComponent(templateAvatar.GetComponentInChildren<SkinnedMeshRenderer>(), LOD_Renderer_avatar);//Aggiungo una copia ad ogni singolo mesh renderer di ogni avatar LOD
+                    GameObject lodRendererObject = new GameObject("Renderer_Avatar" + string.Format("{0}{1}", LOD_MESH_SUFFIX, lodLevel));
+                    SkinnedMeshRenderer skinnedMesh = CopyComponent(templateAvatar.GetComponentInChildren<SkinnedMeshRenderer>(), lodRendererObject);//Aggiungo una copia ad ogni singolo mesh renderer di ogni avatar LOD
                     SkinnedMeshRenderer originalMesh = args.Avatar.GetComponentInChildren<SkinnedMeshRenderer>();
                     skinnedMesh.sharedMesh = originalMesh.sharedMesh;
                     skinnedMesh.sharedMaterial = originalMesh.sharedMaterial;
