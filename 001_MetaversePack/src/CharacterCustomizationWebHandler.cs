@@ -43,9 +43,9 @@ public class CharacterCustomizationWebHandler : MonoBehaviour
         inputAvatarCode.interactable = false;
         continueButton.interactable = false;
 
-        var str = input.text;
+        var shortCode = input.text;
         // Every character must be an uppercase letter or a digit.
-        if (str.Length == 6 && Regex.IsMatch(str, @"^[A-Z0-9]+$"))
+        if (shortCode.Length == 6 && Regex.IsMatch(shortCode, @"^[A-Z0-9]+$"))
         {
             // The avatar is loaded only to check the code; on success the object is destroyed and
             // just the code is kept.
@@ -54,7 +54,7 @@ public class CharacterCustomizationWebHandler : MonoBehaviour
             {
                 Destroy(args.Avatar);
 
-                AvatarLoaderUtility.SetNewAvatarURL(str);
+                AvatarLoaderUtility.SetNewAvatarURL(shortCode);
                 SceneManager.LoadScene(0);
             };
             avatarLoader.OnFailed += (_, args) =>
@@ -72,7 +72,7 @@ public class CharacterCustomizationWebHandler : MonoBehaviour
                 inputAvatarCode.interactable = true;
                 continueButton.interactable = true;
             };
-            avatarLoader.LoadAvatar(str);
+            avatarLoader.LoadAvatar(shortCode);
         }
         else
         {
