@@ -88,12 +88,12 @@ namespace ChatGptNpc
             }
             // "a,,b" gives two contexts; entries are not trimmed, so "a, b" keeps the leading
             // space in " b".
-            var cxs = speechRecognitionContextWords.Split(",", StringSplitOptions.RemoveEmptyEntries);
-            speechContext = new SpeechContext[cxs.Length];
-            for (int i = 0; i < cxs.Length; i++)
+            var contextWords = speechRecognitionContextWords.Split(",", StringSplitOptions.RemoveEmptyEntries);
+            speechContext = new SpeechContext[contextWords.Length];
+            for (int i = 0; i < contextWords.Length; i++)
             {
                 speechContext[i] = new SpeechContext();
-                speechContext[i].Phrases.Add(cxs[i]);
+                speechContext[i].Phrases.Add(contextWords[i]);
             }
 
             if (!speechAudioSource)
