@@ -245,10 +245,10 @@ namespace ChatGptNpc
                                     chunkCompleted = true;
                                     break;
                                 }
-                                var final = chunkCompleteResponse.choices[0].delta.content;
+                                var chunk = chunkCompleteResponse.choices[0].delta.content;
                                 i++;
-                                botReply += final;
-                                onResponseSuccess?.Invoke(final);
+                                botReply += chunk;
+                                onResponseSuccess?.Invoke(chunk);
                             }
                             catch (Exception)
                             {
