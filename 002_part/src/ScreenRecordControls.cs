@@ -370,9 +370,9 @@ public class ScreenRecordControls : MonoBehaviour
                     NetworkCommunication_ZallaTra.SetMetaclassStartStream(MetaClassManager.tutorPlayer.photonView);
                 }
                 
-                var waiting = await recorderProcess.StartStreamAsync(StreamAudio, monitorDropdown.value);
+                var started = await recorderProcess.StartStreamAsync(StreamAudio, monitorDropdown.value);
                 // On failure the panels stay unchanged and the room update below publishes it.
-                if (!waiting) break;
+                if (!started) break;
 
                 startRecPanel.SetActive(false);
                 stopRecPanel.SetActive(true);
