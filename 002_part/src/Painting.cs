@@ -252,8 +252,8 @@ public class Painting : MonoBehaviour
         {
             currentLineRenderer.positionCount++;
         }
-        int poslength = currentLineRenderer.positionCount - 1;
-        currentLineRenderer.SetPosition(poslength, pointPos + meshTransform.forward * -0.01f);
+        int lastIndex = currentLineRenderer.positionCount - 1;
+        currentLineRenderer.SetPosition(lastIndex, pointPos + meshTransform.forward * -0.01f);
     }
 
     void PointToMousePos()
@@ -386,10 +386,10 @@ public class Painting : MonoBehaviour
             {
                 if (individualPos.Length > 1)
                 {
-                    string bValue = individualPos;
-                    if (individualPos.StartsWith(",")) { bValue = individualPos.Remove(0, 1); }
-                    bValue += ")";
-                    finalPos.Add(bValue);
+                    string cleanPos = individualPos;
+                    if (individualPos.StartsWith(",")) { cleanPos = individualPos.Remove(0, 1); }
+                    cleanPos += ")";
+                    finalPos.Add(cleanPos);
                 }
             }
             CreateBrushFromRemote(finalPos.ToArray(), paintHistory.brushColor, paintHistory.brushSize);
@@ -412,12 +412,10 @@ public class Painting : MonoBehaviour
 
         string[] sArray = sVector.Split(',');
 
-        Vector3 result = new Vector3(
+        return new Vector3(
             float.Parse(sArray[0], CultureInfo.InvariantCulture),
             float.Parse(sArray[1], CultureInfo.InvariantCulture),
             float.Parse(sArray[2], CultureInfo.InvariantCulture));
-
-        return result;
     }
     #endregion
 }
