@@ -56,8 +56,8 @@ public class WhiteboardColorSelector : MonoBehaviour
         }
 
         //Canc
-        GameObject ig = Instantiate(eraseButton, transform);
-        ig.GetComponent<Button>().onClick.AddListener(OpenClearAllWarning);
+        GameObject eraseBttn = Instantiate(eraseButton, transform);
+        eraseBttn.GetComponent<Button>().onClick.AddListener(OpenClearAllWarning);
 
         //Settaggio
         if (_defaultColor) { defaultColor = _defaultColor; }
