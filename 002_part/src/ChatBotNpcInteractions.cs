@@ -338,18 +338,18 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
     /// that text. Example: line "ciao come", pending "come", new "come stai" gives "ciao come
     /// stai". If no occurrence is found, the line is left unchanged.
     /// </summary>
-    private void GetInterimSpeechResult(SpeechRecognitionAlternative inteResult)
+    private void GetInterimSpeechResult(SpeechRecognitionAlternative interimResult)
     {
         // A blank interim is dropped only when nothing is pending; after a non-empty one it still
         // replaces it.
-        if (String.IsNullOrEmpty(inteResult.Transcript.Trim()) && String.IsNullOrEmpty(speechToTextResult))
+        if (String.IsNullOrEmpty(interimResult.Transcript.Trim()) && String.IsNullOrEmpty(speechToTextResult))
             return;
 
         if (String.IsNullOrEmpty(speechToTextResult))
         {
             chatLine = Instantiate(chatLinePrefab, chatContentContainerTrans).GetComponent<ChatGptUILine>();
             chatLine.SetLineType(ChatGptUILine.ChatGptLineType.Client);
-            chatLine.SetTextContent(inteResult.Transcript);
+            chatLine.SetTextContent(interimResult.Transcript);
         }
         else
         {
@@ -358,11 +358,11 @@ public sealed class ChatBotNpcInteractions : ChatGptNpc.ChatBotNpc
                 StringComparison.InvariantCultureIgnoreCase)) > -1)
             {
                 String current = chatLine.GetTextContent().Remove(startPosition, speechToTextResult.Length);
-                chatLine.SetTextContent(current.Insert(startPosition, inteResult.Transcript));
+                chatLine.SetTextContent(current.Insert(startPosition, interimResult.Transcript));
             }
         }
 
-        speechToTextResult = inteResult.Transcript;
+        speechToTextResult = interimResult.Transcript;
     }
 
     /// <summary>
