@@ -11,7 +11,7 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 /// </summary>
 public class AssetBundleDownload : MonoBehaviour
 {
-    private string variableName;
+    private string debugText;
 
     AssetBundle assetBundle;
     [SerializeField] string bundleName;
@@ -48,7 +48,7 @@ public class AssetBundleDownload : MonoBehaviour
     {
         GUIStyle fattoGrande = new GUIStyle();
         fattoGrande.fontSize = 15;
-        GUI.Label(new Rect(20, 20, 500, 600), variableName, fattoGrande);
+        GUI.Label(new Rect(20, 20, 500, 600), debugText, fattoGrande);
     }
 
     private AsyncOperationHandle<GameObject> opHandle;
