@@ -199,6 +199,6 @@ public class AssetBundleDownload : MonoBehaviour
 
     private void FadePanel(bool fadeIn)
     {
-        NormelorUtility.Utility.FadeCanvasGroup(panelCanvasGroup, fadeIn ? 1 : 0, 0.2f, this, false, fadeIn ? true : false);
+        NormelorUtility.Utility.FadeCanvasGroup(panelCanvasGroup, fadeIn ? 1 : 0, 0.2f, this, false, fadeIn);
     }
 }
