@@ -113,7 +113,7 @@ public class LoginMenu_ZallaTra : LoginMenu
             }
             catch { }
 
-            ConnectionStabilizer_ZallaTra.UpdateOwnRoomsList((List<string>)((Dictionary<string, object>)result[0]).Select((KeyValuePair<string, object> pair) =>
+            ConnectionStabilizer_ZallaTra.UpdateOwnRoomsList(((Dictionary<string, object>)result[0]).Select((KeyValuePair<string, object> pair) =>
             {
                 return pair.Value.ToString();
             }).Distinct().ToList());
