@@ -77,11 +77,9 @@ public class MetaClassManager : MonoBehaviour
 
         #region update activeScene
 
-        var metasede = sceneName;
-
         ConnectionStabilizer.Instance.WebRpcCall("Sqlexecute", new Dictionary<string, object>
         {
-            { "sqlQuery", $"UPDATE {ConnectionStabilizer.appPrefix}roomList SET activeScene = '{ConnectionStabilizer_ZallaTra.EscapeSqlValue(metasede)}' WHERE name='{ConnectionStabilizer_ZallaTra.EscapeSqlValue(PhotonNetwork.CurrentRoom.Name)}';" },
+            { "sqlQuery", $"UPDATE {ConnectionStabilizer.appPrefix}roomList SET activeScene = '{ConnectionStabilizer_ZallaTra.EscapeSqlValue(sceneName)}' WHERE name='{ConnectionStabilizer_ZallaTra.EscapeSqlValue(PhotonNetwork.CurrentRoom.Name)}';" },
         }, true, null, null);
 
         #endregion
