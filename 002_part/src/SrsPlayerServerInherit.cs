@@ -71,9 +71,9 @@ public class SrsPlayerServerInherit : SrsPlayer
         {
             if (webRtcUpdate != null)
             {
-                foreach (var x in streamDecoders)
+                foreach (var decoder in streamDecoders)
                 {
-                    x.ApplyTextureToObject(null);
+                    decoder.ApplyTextureToObject(null);
                 }
                 
                 StartCoroutine(webRtcUpdate);
@@ -89,9 +89,9 @@ public class SrsPlayerServerInherit : SrsPlayer
     {
         if (streamingOn) return;
 
-        StartCoroutine(CFunc());
+        StartCoroutine(StartWhenServerReady());
 
-        IEnumerator CFunc()
+        IEnumerator StartWhenServerReady()
         {
             while (!serverInitialized)
             {
